@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using GlobalBasics;
+using POSConnection.POSMessages;
+
+namespace POSConnection
+{
+    public class RedirectorCardDayendAction : PaymentServiceAction
+    {
+        private POSMessageAccountingCardStart ps;
+        
+        private POSMessageAccountingCardDone posMessageDone;
+
+        public POSMessageAccountingCardDone PosMessageDone => posMessageDone;
+        
+        private List<string> printLines;
+        private bool done;
+
+        public RedirectorCardDayendAction(POSMessageAccountingCardStart ps)
+        {
+            this.ps = ps;
+            this.WebSocket = ps.Websocket;
+        }
+
+        public List<string> PrintLines => printLines;
+
+        public bool Done => done;
+
+        public void Run()
+        {
+            try
+            {
+                Payment.DayEndRequest dayEndRequest = new Payment.DayEndRequest();
+                var response = SendRequest(dayEndRequest);
+
+                posMessageDone = new POSMessageAccountingCardDone();
+                posMessageDone.Done = response.Succeeded;
+                posMessageDone.PrintLines = response.LinesRaw;
+                posMessageDone.DeviceID = ps.DeviceID;
+                posMessageDone.ID = ps.ID;
+            }
+            catch (Exception ex)
+            {
+                // Fehlermeldung
+                POSMessageInfoText m = new POSMessageInfoText();
+                m.Text = "Fehler: " + ex.Message;
+                WebSocket.Send(m.XML("server", GlobalBasics.DeviceTypeID.DeviceType.LocalTCP, false));
+
+                posMessageDone = new POSMessageAccountingCardDone();
+                posMessageDone.Done = false;
+                posMessageDone.PrintLines = new List<string>();
+                posMessageDone.DeviceID = ps.DeviceID;
+                posMessageDone.ID = ps.ID;
+            }
+        }
+
+    }
+    
+}

@@ -1,0 +1,7 @@
+namespace GlobalBasics.Cache
+{
+    public class Cache
+    {
+       
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Xml;
+using System.Xml.XPath;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+namespace GlobalBasics.Invoice
+{
+    public class ImageReceiptLine : AbstractReceiptLine
+    {
+        public string Base64EncodedImage { get; set; }
+
+        public override string lineType
+        {
+            get { return "image"; }
+        }
+
+        public Alignment Alignment { get; set; }
+
+        public Image Image
+        {
+            get
+            {
+                byte[] data = Convert.FromBase64String(this.Base64EncodedImage);
+                using (MemoryStream ms = new MemoryStream(data))
+                {
+                    return Image.FromStream(ms);
+                }
+            }
+
+            set
+            {
+                if (value != null)
+                {
+                    using (MemoryStream ms = new MemoryStream())
+                    {
+                        // No check to which type the Converter would turn. Forced to PNG.
+                        value.Save(ms, ImageFormat.Png);
+                        byte[] data = ms.ToArray();
+                        this.Base64EncodedImage = Convert.ToBase64String(data);
+                    }
+                }
+                else
+                {
+                    this.Base64EncodedImage = String.Empty;
+                }
+            }
+        }
+
+		#region conversion
+
+        protected override void ReadData(XPathNavigator xPathNavigator)
+        {
+            Base64EncodedImage = XMLHelper.getAsString(xPathNavigator, "imageAsBase64", null);
+        }
+        public ImageReceiptLine() : base()
+        {
+        }
+
+        protected override void WriteData(XmlWriter xmlWriter) 
+        {
+            xmlWriter.WriteElementString("imageAsBase64", this.Base64EncodedImage);
+            xmlWriter.WriteElementString("alignment", XMLHelper.ToString((int)this.Alignment));
+        }
+		#endregion conversion
+    }
+}

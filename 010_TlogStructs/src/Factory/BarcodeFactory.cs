@@ -1,0 +1,6 @@
+using BackofficeInterface;
+
+namespace TlogStructs.Factory
+{
+    public class BarcodeFactory : GenericFactory<IBarcode> { }
+}

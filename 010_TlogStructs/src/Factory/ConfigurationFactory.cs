@@ -1,0 +1,6 @@
+using TlogStructs.Interfaces;
+
+namespace TlogStructs.Factory
+{
+    public class ConfigurationFactory : GenericFactory<IConfiguration> { }
+}

@@ -1,0 +1,6 @@
+using BackofficeInterface;
+
+namespace TlogStructs.Factory
+{
+    public class OtherPaymentListFactory : GenericFactory<IOtherPaymentList> { }
+}

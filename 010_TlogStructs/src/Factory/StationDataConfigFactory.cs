@@ -1,0 +1,6 @@
+using BackofficeInterface;
+
+namespace TlogStructs.Factory
+{
+    public class StationDataConfigFactory : GenericFactory<IStationDataConfiguration> { }
+}

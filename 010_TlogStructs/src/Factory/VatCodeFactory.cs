@@ -1,0 +1,6 @@
+using BackofficeInterface;
+
+namespace TlogStructs.Factory
+{
+    public class VatCodeFactory : GenericFactory<IVatCode> { }
+}
