@@ -140,7 +140,7 @@ namespace GlobalBasics
                 officeUrl = XMLHelper.getAsString(xPathNavigator, "/config/officeurl", "https://office.example");
                 printer = XMLHelper.getAsString(xPathNavigator, "/config/printer", null);
 
-                serverType = XMLHelper.getAsString(xPathNavigator, "/config/servertype", string.Empty).ToLower() == "server" ? ConfigServerType.OTAHServer : ConfigServerType.Client;
+                serverType = XMLHelper.getAsString(xPathNavigator, "/config/servertype", string.Empty).ToLower() == "server" ? ConfigServerType.Server : ConfigServerType.Redirector;
 
                 mail = new ConfigEmail(xPathNavigator.SelectSingleNode("/config/mail"));
                 sms = new ConfigSMS(xPathNavigator.SelectSingleNode("/config/sms"));

@@ -24,7 +24,7 @@ namespace HID
 
                 xml += "<MSGBOX";
                 xml +=   " ID='" + ID + "'";
-                xml += " timeout='" + timeout_ms + "' timeouttype='"+ timeouttype + "'";
+                xml += " timeout='" + timeout_ms + "' timeouttype='"+ HIDsys.TIMEOUTTYPExmlname(timeouttype) + "'";
                 xml += " type='" + type + "'";
                 xml += " buttonscombination='" + buttonscombination + "'";
                 xml += " color='" + color + "'";

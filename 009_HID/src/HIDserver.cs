@@ -583,9 +583,8 @@ namespace HID{
 					if(xa!=null) { selectedREQUESTNAMEstring=xa.Value.ToUpper();
 								   selectedREQUESTNAMEstring=selectedREQUESTNAMEstring.Trim(); }
 
-					int i;
 					bool FLAGadd;
-					for(i=0; i<DeviceProcessorInstanceList.Count; i++) {
+					for(int i=0; i<DeviceProcessorInstanceList.Count; i++) {
 						FLAGadd=false;
 						if(selectedREQUESTNAMEstring=="" && selectedIDstring=="")   { FLAGadd=true; }
 						if(selectedREQUESTNAMEstring=="" && selectedIDstring==DeviceProcessorInstanceList[i].ID)   { FLAGadd=true; }
@@ -733,6 +732,6 @@ namespace HID{
 		}
 	}
 
-    public enum TIMEOUTTYPE { NOTIMEOUT, HARDTIMEOUT, SOFTTIMEOUT }; // SOFTTIMOUT=RESTART ON SUCESSFULL COMMUNICATION
+    public enum TIMEOUTTYPE { NOTIMEOUT, HARDTIMEOUT, SOFTTIMEOUT, HARD = HARDTIMEOUT, SOFT = SOFTTIMEOUT, UNDEFINED = NOTIMEOUT }; // SOFTTIMOUT=RESTART ON SUCESSFULL COMMUNICATION
 }
 //HIDserver

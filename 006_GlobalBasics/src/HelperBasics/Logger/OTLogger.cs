@@ -37,7 +37,7 @@ namespace HelperBasics.Logger
 
 		private static string PathString(int? shopId)
 		{
-			return Path + "\\" + (shopId.HasValue ? shopId.Value.ToString("SHOP_00000000") : "SYSTEM_00000000") + "\\";
+			return Path + System.IO.Path.DirectorySeparatorChar + (shopId.HasValue ? shopId.Value.ToString("SHOP_00000000") : "SYSTEM_00000000") + System.IO.Path.DirectorySeparatorChar;
 		}
 
 		private static void RemoveFiles(int? shopId)
