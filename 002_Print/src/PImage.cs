@@ -106,7 +106,7 @@ namespace Print
                     break;
             }
 
-            xdc.DrawImage((XImage)image, new Rectangle(Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + offsetPosition, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Height)));
+            xdc.DrawImage(XImage.FromStream(new MemoryStream(Convert.FromBase64String(XMLHelper.ToString(image, System.Drawing.Imaging.ImageFormat.Png)))), new XRect(Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + offsetPosition, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Height)));
         }
 
         public string ToXML()
@@ -117,7 +117,7 @@ namespace Print
             xml += "    <left>" + XMLHelper.ToString(Left) + "</left>" + Environment.NewLine;
             xml += "    <height>" + XMLHelper.ToString(Height) + "</height>" + Environment.NewLine;
             xml += "    <width>" + XMLHelper.ToString(Width) + "</width>" + Environment.NewLine;
-            xml += "    <data>" + XMLHelper.ToString(image) + "</data>" + Environment.NewLine;
+            xml += "    <data>" + (image != null ? XMLHelper.ToString(image) : Data) + "</data>" + Environment.NewLine;
             xml += Alignment.ToXML() + Environment.NewLine;
             xml += "</image>" + Environment.NewLine;
             return xml;

@@ -70,7 +70,10 @@ namespace Print
         private void print(Graphics dc, PageSettings pageSettings, int pageNo)
         {           
             //Wie breit sind die Elemente die gedruckt werden können?
-            Page[pageNo].PageBounds = pageSettings.PrintableArea;
+            //Unter Mono setzt DrawString Texte nur in Punkt an die richtige Stelle: in Punkt drucken (1/100 Zoll * 0,72)
+            RectangleF area = pageSettings.PrintableArea.IsEmpty ? new RectangleF(0, 0, pageSettings.PaperSize.Width, pageSettings.PaperSize.Height) : pageSettings.PrintableArea;
+            dc.PageUnit = GraphicsUnit.Point;
+            Page[pageNo].PageBounds = new RectangleF(area.X * 0.72f, area.Y * 0.72f, area.Width * 0.72f, area.Height * 0.72f);
             Page[pageNo].Print(dc);
         }
 
@@ -112,7 +115,7 @@ namespace Print
         {
             PdfDocument pdfDoc = new PdfDocument();
             pdfDoc.Info.Author = "sample-vendor.example Invoice Creator";
-            printInvoice = this;
+            printInvoice = (Data.CountData > 0) ? new PInvoice(ToXML()) : this;
             PageNo = 0;
             //Seitengröße
             while (PageNo < printInvoice.Page.Count)
@@ -120,8 +123,8 @@ namespace Print
                 PdfPage pdfPage = pdfDoc.AddPage();
                 pdfPage.Orientation = PdfSharp.PageOrientation.Portrait;
                 pdfPage.Size = PdfSharp.PageSize.A4;
-                this.Page[PageNo].PageBounds = new RectangleF(0, 0, 595, 842);
-                Page[PageNo].ToPDF(XGraphics.FromPdfPage(pdfPage));
+                printInvoice.Page[PageNo].PageBounds = new RectangleF(0, 0, 595, 842);
+                printInvoice.Page[PageNo].ToPDF(XGraphics.FromPdfPage(pdfPage));
                 PageNo++;
             }
 

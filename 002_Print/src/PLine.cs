@@ -48,7 +48,7 @@ namespace Print
         public void Print(XGraphics xdc, int offsetX, int offsetY)
         {
             //Hier auch Faktor benötigt, damit die Linien nicht zu dick gezeichnet werden.
-            XPen xpen = (XPen)new Pen(new SolidBrush(PHelper.getColor(this.Color)), LineWidth);
+            XPen xpen = new XPen(XColor.FromArgb(PHelper.getColor(this.Color).ToArgb()), LineWidth);
             xpen.Width = xpen.Width * 0.8;
             xdc.DrawLine(xpen, Invoice.Page[0].MillimeterToPixelX(Left) + offsetX, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Top) + offsetY + Invoice.Page[0].MillimeterToPixelY(Height));
         }

@@ -72,7 +72,7 @@ namespace Print
             string xml = "";
             PageNo = 1;
 
-            while (!invoice.Data.AllPrinted)
+            do
             {
                 invoice.positionY = 0;
                 
@@ -83,7 +83,7 @@ namespace Print
                 xml += root.ToXML();
                 xml += "</page>" + Environment.NewLine;
                 PageNo++;
-            }
+            } while (!invoice.Data.AllPrinted);
 
             return xml;
         }

@@ -321,13 +321,13 @@ namespace Print
                for (int i1 = 0; i1 < lines.Length; i1++)
                {
                   PdfSharp.Drawing.XSize xsize = xdc.MeasureString(lines[i1], font.SystemFontPDF);
-                  xdc.DrawString(lines[i1], font.SystemFontPDF, new System.Drawing.SolidBrush(font.SystemColor), new RectangleF(left, top + yposition, width, (float)xsize.Height), sf);
+                  xdc.DrawString(lines[i1], font.SystemFontPDF, new PdfSharp.Drawing.XSolidBrush(PdfSharp.Drawing.XColor.FromArgb(font.SystemColor.ToArgb())), new PdfSharp.Drawing.XRect(left, top + yposition, width, (float)xsize.Height), sf);
                   yposition += (float)(xsize.Height);
                }
             }
             else
             {
-               xdc.DrawString(text, font.SystemFontPDF, new System.Drawing.SolidBrush(font.SystemColor), new RectangleF(left, top, width, height), sf);
+               xdc.DrawString(text, font.SystemFontPDF, new PdfSharp.Drawing.XSolidBrush(PdfSharp.Drawing.XColor.FromArgb(font.SystemColor.ToArgb())), new PdfSharp.Drawing.XRect(left, top, width, height), sf);
             }            
          }
       }

@@ -230,6 +230,15 @@ namespace Print
             }
         }
         
+        /// <summary>
+        /// Zeilen einer Listenvariable, die noch nicht gedruckt sind, in ihrer Reihenfolge
+        /// </summary>
+        public List<int> NotPrintedLines(string Variable)
+        {
+            if (!dataList.ContainsKey(Variable)) return new List<int>();
+            return dataList[Variable].Printed.Where(p => !p.Value).Select(p => p.Key).OrderBy(l => l).ToList();
+        }
+
         public bool AllPrinted
         {
             get

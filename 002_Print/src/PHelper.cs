@@ -1,0 +1,16 @@
+using System.Drawing;
+
+namespace Print
+{
+    public static class PHelper
+    {
+        /// <summary>
+        /// Farbe aus "#RRGGBB" oder einem Farbnamen, sonst Schwarz
+        /// </summary>
+        public static Color getColor(string color)
+        {
+            if (string.IsNullOrEmpty(color)) return Color.Black;
+            return ColorTranslator.FromHtml(color);
+        }
+    }
+}
