@@ -52,9 +52,9 @@ namespace POSConnection
 
                 // Device Processors an den HID Server anhängen
                 hidServer = new HID.HIDserver("DalvifenPos", 8001);
-                hidDevTextInput = new HIDTextInput("INPUT");
+                hidDevTextInput = new HIDTextInput("INPUT", WebSocket);
                 hidServer.RegisterDeviceProcessorInstance(hidDevTextInput);
-                hidMsgBox = new HIDMessageBox("INPUT");
+                hidMsgBox = new HIDMessageBox("INPUT", WebSocket);
                 hidServer.RegisterDeviceProcessorInstance(hidMsgBox);
                 hidServer.Start();
 

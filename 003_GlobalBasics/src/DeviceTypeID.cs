@@ -13,7 +13,9 @@ namespace GlobalBasics
             POS = 2,
             Redirector = 3,
             OTASServer = 99,
-            Unknown = 0
+            Unknown = 0,
+            LocalTCP = 4, // das lokale Gerät, das der POS Redirector ist
+            UNDEFINED = Unknown
         }
 
         public static DeviceType Set(int deviceTypeID)
@@ -65,6 +67,9 @@ namespace GlobalBasics
                     break;
                 case DeviceType.OTASServer:
                     result = "SERVER";
+                    break;
+                case DeviceType.LocalTCP:
+                    result = "LOCALDEVICE";
                     break;
             }
 

@@ -51,7 +51,7 @@ namespace GlobalFunctions
 				}
 			}
 		}
-		public string GetStrValue(string param, string dflt)
+		public string GetStrValue(string param, string dflt = null)
 		{
 			string retVal = dflt;
 			try
@@ -63,7 +63,7 @@ namespace GlobalFunctions
 			{retVal = dflt;}
 			return retVal;
 		}
-		public short GetIntValue(string param, short dflt)
+		public short GetIntValue(string param, short dflt = 0)
 		{
 			short retVal = dflt;
 			try
@@ -75,7 +75,7 @@ namespace GlobalFunctions
 			{retVal = dflt;}
 			return retVal;
 		}
-		public int GetInt32Value(string param, int dflt)
+		public int GetInt32Value(string param, int dflt = 0)
 		{
 			int retVal = dflt;
 			try

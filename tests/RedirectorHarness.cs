@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program as its users run it: mono POSRedirector.exe in a folder with config.xml, against the POS server stand-in.
+    /// </summary>
+    public class RedirectorHarness : IDisposable
+    {
+        public readonly string Folder = GlobalBasicsTests.TempDir();
+        public readonly int Port = HIDTests.FreePort();
+        Process posServer, redirector;
+        readonly BlockingCollection<string> received = new BlockingCollection<string>();
+
+        public RedirectorHarness(string printer = "PDF", string scannerConfig = null)
+        {
+            File.WriteAllText(Path.Combine(Folder, "config.xml"), "<config><websocketclient><device>ws://127.0.0.1:" + Port +
+                "/DEVICE/</device></websocketclient><localdeviceid>redirector-test</localdeviceid><printer>" + printer + "</printer></config>");
+            if (scannerConfig != null) File.WriteAllText(Path.Combine(Folder, "configScanner.xml"), scannerConfig);
+            StartPOSServer();
+            redirector = Mono(Exe(typeof(POSConnection.CloudWebsocketClient)), "", true);
+            redirector.OutputDataReceived += (s, e) => { };
+            redirector.BeginOutputReadLine();
+        }
+
+        /// <summary>where the program lies (xunit runs a shadow copy of it)</summary>
+        public static string Exe(Type type) => new Uri(type.Assembly.CodeBase).LocalPath;
+
+        public Process Mono(string exe, string args, bool input)
+        {
+            var p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+            { UseShellExecute = false, RedirectStandardInput = input, RedirectStandardOutput = true, WorkingDirectory = Folder });
+            return p;
+        }
+
+        public void StartPOSServer()
+        {
+            posServer = Mono(Exe(typeof(POSServer.Device)), "ws://127.0.0.1:" + Port + " /DEVICE", true);
+            posServer.OutputDataReceived += (s, e) => { if (e.Data != null) received.Add(e.Data); };
+            posServer.BeginOutputReadLine();
+            Expect("listening on");
+        }
+
+        public void StopPOSServer()
+        {
+            posServer.Kill();
+            posServer.WaitForExit();
+        }
+
+        /// <summary>the next line of the POS server containing all the parts, skipping others</summary>
+        public string Expect(params string[] parts)
+        {
+            var until = DateTime.Now.AddSeconds(40);
+            while (received.TryTake(out string line, until - DateTime.Now > TimeSpan.Zero ? until - DateTime.Now : TimeSpan.Zero))
+            {
+                if (Array.TrueForAll(parts, line.Contains)) return line;
+            }
+            Assert.Fail("POS server got no message with " + string.Join(", ", parts));
+            return null;
+        }
+
+        /// <summary>the POS server sends the message to the device</summary>
+        public void Send(string message)
+        {
+            string file = Path.Combine(Folder, Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, message);
+            Type(file);
+        }
+
+        /// <summary>a line typed at the POS server</summary>
+        public void Type(string line)
+        {
+            posServer.StandardInput.WriteLine(line);
+            posServer.StandardInput.Flush();
+        }
+
+        public void Dispose()
+        {
+            foreach (var p in new[] { redirector, posServer })
+                try { p.Kill(); } catch { }
+        }
+    }
+}
