@@ -13,7 +13,7 @@ namespace Tests
     {
         public readonly string Folder = GlobalBasicsTests.TempDir();
         public readonly int Port = HIDTests.FreePort();
-        Process posServer, redirector;
+        Process posServer, redirector, terminal;
         readonly BlockingCollection<string> received = new BlockingCollection<string>();
 
         public RedirectorHarness(string printer = "PDF", string scannerConfig = null)
@@ -43,6 +43,19 @@ namespace Tests
             posServer.OutputDataReceived += (s, e) => { if (e.Data != null) received.Add(e.Data); };
             posServer.BeginOutputReadLine();
             Expect("listening on");
+        }
+
+        /// <summary>the payment terminal stand-in on 127.0.0.1:5100</summary>
+        public void StartTerminal(decimal limit = 100m, int promptTimeout = 20000)
+        {
+            terminal = Mono(Exe(typeof(PaymentTerminal.Program)), limit.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + promptTimeout, false);
+            Assert.StartsWith("payment terminal", terminal.StandardOutput.ReadLine());
+        }
+
+        public void StopTerminal()
+        {
+            terminal.Kill();
+            terminal.WaitForExit();
         }
 
         public void StopPOSServer()
@@ -80,8 +93,8 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (var p in new[] { redirector, posServer })
-                try { p.Kill(); } catch { }
+            foreach (var p in new[] { redirector, posServer, terminal })
+                try { p.Kill(); p.WaitForExit(); } catch { }
         }
     }
 }

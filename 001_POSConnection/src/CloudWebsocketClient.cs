@@ -66,7 +66,7 @@ namespace POSConnection
             // Websocket Ereignisse
             ws.OnClose += Ws_OnClose;
             ws.OnError += Ws_OnError;
-            ws.OnMessage += Ws_OnMessage;
+            ws.OnMessage += (sender, e) => System.Threading.Tasks.Task.Run(() => Ws_OnMessage(sender, e)); // eigener Thread: Zahlungen warten auf spätere Nachrichten (Eingaben)
             ws.OnOpen += Ws_OnOpen;
 
             if (!String.IsNullOrEmpty(Config.ProxyUrl))

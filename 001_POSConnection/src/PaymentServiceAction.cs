@@ -61,7 +61,16 @@ namespace POSConnection
             ExecutionDelegate s = (ExecutionDelegate)iar.AsyncState;
             TcpPaymentClient client = s.Target as TcpPaymentClient;
             client.Close();
-            s.EndInvoke(iar);
+            try
+            {
+                s.EndInvoke(iar);
+            }
+            catch (System.Exception ex)
+            {
+                // Zahlungsserver nicht erreichbar oder Verbindung abgebrochen: ohne Antwort weiter (SendRequest gibt null)
+                HelperBasics.Logger.OTLogger.Debug("Payment server: " + ex.Message);
+                e.Set();
+            }
         }
 
         private void Status(GlobalFunctions.ParameterString res)

@@ -1,0 +1,91 @@
+using Xunit;
+
+namespace Tests
+{
+    public class PaymentTests
+    {
+        public const string Payment = @"<message><header><id>pos-9</id><type>paymentcardstartrequest</type><device>pos</device></header><data><enabletip>true</enabletip><format>bon</format>
+<invoice><items>
+<invoiceitem><itemno>1</itemno><description>Kaffee</description><quantity>2</quantity><salesprice>3.50</salesprice><amount>7.00</amount></invoiceitem>
+<invoiceitem><itemno>2</itemno><description>Kuchen</description><quantity>1</quantity><salesprice>4.20</salesprice><amount>4.20</amount></invoiceitem>
+</items></invoice></data></message>";
+
+        [Fact]
+        public void CardPaymentAsksForTheTipAndReportsThePayment()
+        {
+            using (var pos = new RedirectorHarness())
+            {
+                pos.StartTerminal();
+                pos.Expect("<caps>input</caps>");
+                pos.Send(Payment);
+                pos.Expect("<type>infotext</type>", "Bitte Karte einstecken");
+                pos.Expect("<type>infotext</type>", "Betrag 11.20 EUR");
+                Assert.Contains("<data_value><![CDATA[YES]]></data_value>", pos.Expect("<type>showmessagebox</type>", "Trinkgeld geben?"));
+                pos.Type("YES");
+                pos.Expect("<type>inputrequest</type>", "Trinkgeld");
+                pos.Type("2.50");
+                Assert.Contains("<status><![CDATA[success]]></status>", pos.Expect("<type>invoicepaymentstatus</type>"));
+                string done = pos.Expect("<type>paymentcarddone</type>");
+                Assert.Contains("<tendertype><![CDATA[C]]></tendertype>", done);
+                Assert.Contains("<amount>11.20</amount>", done);
+                Assert.Contains("<tipamount>2.50</tipamount>", done);
+                Assert.Contains("Betrag EUR 11.20", done);
+                Assert.Contains("<printreceipts>2</printreceipts>", done);
+            }
+        }
+
+        [Fact]
+        public void UnansweredPromptIsCancelledAndPaidWithoutTip()
+        {
+            using (var pos = new RedirectorHarness())
+            {
+                pos.StartTerminal(100m, 2000);
+                pos.Expect("<caps>input</caps>");
+                pos.Send(Payment);
+                pos.Expect("<type>showmessagebox</type>");
+                pos.Expect("<type>inputcancelrequest</type>");
+                Assert.Contains("<tipamount>0.00</tipamount>", pos.Expect("<type>paymentcarddone</type>"));
+            }
+        }
+
+        [Fact]
+        public void PaymentErrorsAreReportedAndTheProgramGoesOn()
+        {
+            using (var pos = new RedirectorHarness())
+            {
+                pos.StartTerminal(10m);
+                pos.Expect("<caps>input</caps>");
+                pos.Send("<message><header><id>pos-1</id><type>paymentcardstartrequest</type><device>pos</device></header><data/></message>");
+                pos.Expect("<type>infotext</type>", "Keine Transaktion in Request");
+
+                pos.Send(Payment.Replace("<enabletip>true</enabletip>", ""));
+                Assert.Contains("<errormsg><![CDATA[Zahlung abgelehnt]]></errormsg>", pos.Expect("<type>invoicepaymentstatus</type>"));
+
+                pos.StopTerminal();
+                pos.Send(Payment);
+                Assert.Contains("<status><![CDATA[error]]></status>", pos.Expect("<type>invoicepaymentstatus</type>"));
+
+                pos.Send("<message><header><id>pos-2</id><type>hello</type><device>pos</device></header></message>");
+                pos.Expect("<type>hello</type>");
+            }
+        }
+
+        [Fact]
+        public void CardDayEndReportsTheTerminalsLinesAndThePaperFormat()
+        {
+            using (var pos = new RedirectorHarness())
+            {
+                pos.StartTerminal(1000m, 2000);
+                pos.Expect("<caps>input</caps>");
+                pos.Send(Payment.Replace("<enabletip>true</enabletip>", ""));
+                pos.Expect("<type>paymentcarddone</type>");
+                pos.Send("<message><header><id>pos-3</id><type>accountingcardstart</type><device>pos</device></header></message>");
+                string done = pos.Expect("<type>accountingcarddone</type>");
+                Assert.Contains("<done>True</done>", done);
+                Assert.Contains("<format><![CDATA[a4]]></format>", done);
+                Assert.Contains("<printline><![CDATA[Zahlungen 1]]></printline>", done);
+                Assert.Contains("<printline><![CDATA[Summe EUR 11.20]]></printline>", done);
+            }
+        }
+    }
+}
