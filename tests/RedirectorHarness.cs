@@ -16,13 +16,13 @@ namespace Tests
         Process posServer, redirector, terminal;
         readonly BlockingCollection<string> received = new BlockingCollection<string>();
 
-        public RedirectorHarness(string printer = "PDF", string scannerConfig = null)
+        public RedirectorHarness(string printer = "PDF", string scannerConfig = null, string preload = null)
         {
             File.WriteAllText(Path.Combine(Folder, "config.xml"), "<config><websocketclient><device>ws://127.0.0.1:" + Port +
                 "/DEVICE/</device></websocketclient><localdeviceid>redirector-test</localdeviceid><printer>" + printer + "</printer></config>");
             if (scannerConfig != null) File.WriteAllText(Path.Combine(Folder, "configScanner.xml"), scannerConfig);
             StartPOSServer();
-            redirector = Mono(Exe(typeof(POSConnection.CloudWebsocketClient)), "", true);
+            redirector = Mono(Exe(typeof(POSConnection.CloudWebsocketClient)), "", true, preload);
             redirector.OutputDataReceived += (s, e) => { };
             redirector.BeginOutputReadLine();
         }
@@ -30,11 +30,12 @@ namespace Tests
         /// <summary>where the program lies (xunit runs a shadow copy of it)</summary>
         public static string Exe(Type type) => new Uri(type.Assembly.CodeBase).LocalPath;
 
-        public Process Mono(string exe, string args, bool input)
+        public Process Mono(string exe, string args, bool input, string preload = null)
         {
-            var p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
-            { UseShellExecute = false, RedirectStandardInput = input, RedirectStandardOutput = true, WorkingDirectory = Folder });
-            return p;
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+            { UseShellExecute = false, RedirectStandardInput = input, RedirectStandardOutput = true, WorkingDirectory = Folder };
+            if (preload != null) start.EnvironmentVariables["LD_PRELOAD"] = preload;
+            return Process.Start(start);
         }
 
         public void StartPOSServer()
