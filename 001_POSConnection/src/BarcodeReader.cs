@@ -23,7 +23,6 @@ namespace BarcodeReader
         public event EventHandler<DataReceivedEventArgs> BarcodeScanned;
 
         private SerialPort port;
-        private Thread readThread;
 
         /// <summary>
         /// Scanner aus der Datei (configScanner.xml: /config/scanner mit port) einrichten und öffnen
@@ -40,8 +39,7 @@ namespace BarcodeReader
             OTLogger.Debug("Scanner " + scanner.Name + " an " + portName);
 
             // Mono löst DataReceived nicht aus: eigener Lese-Thread
-            readThread = new Thread(read) { IsBackground = true };
-            readThread.Start();
+            new Thread(read) { IsBackground = true }.Start();
         }
 
         private void read()

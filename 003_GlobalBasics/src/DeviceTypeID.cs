@@ -14,7 +14,7 @@ namespace GlobalBasics
             Redirector = 3,
             OTASServer = 99,
             Unknown = 0,
-            LocalTCP = 4, // das lokale Gerät, das der POS Redirector ist
+            LocalTCP = 4, // the local device that the POS redirector is
             UNDEFINED = Unknown
         }
 
