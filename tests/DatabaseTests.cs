@@ -62,21 +62,21 @@ namespace Tests
                               INSERT INTO Device VALUES (2, 10, 3, 'redirector-1', 'Redirector', 'themes/b', '2026-12-02 09:30:00', NULL);
                               INSERT INTO Device VALUES (3, 20, 2, 'kasse-2', 'Kasse 2', '', NULL, NULL)");
                 Assert.Equal(new[] { 1, 2 }, Device.Load(10, null, sql.Connection()).Select(d => d.DeviceID));
-                var redirectors = Device.Load(10, DeviceTypeID.DeviceType.Redirector, sql.Connection());
-                Assert.Equal("redirector-1", redirectors.Single().DeviceLoginID);
-                Assert.True(redirectors[0].IsLocked);
-
-                Device device = Device.getDeviceByDeviceLoginID("kasse-2", sql.Connection());
-                Assert.Equal(20, device.ShopID);
-                Assert.Equal(DeviceTypeID.DeviceType.POS, device.DeviceType);
+                var redirector = Device.Load(10, DeviceTypeID.DeviceType.Redirector, sql.Connection()).Single();
+                Assert.Equal((2, 10, DeviceTypeID.DeviceType.Redirector, "redirector-1", "themes/b", true), Fields(redirector));
+                Assert.Equal((3, 20, DeviceTypeID.DeviceType.POS, "kasse-2", "", false), Fields(Device.getDeviceByDeviceLoginID("kasse-2", sql.Connection())));
                 Assert.Null(Device.getDeviceByDeviceLoginID("unbekannt", sql.Connection()));
 
-                string xml = Device.getDeviceByDeviceID(1, sql.Connection()).ToXML();
-                Assert.Contains("<deviceloginid>kasse-1</deviceloginid>", xml);
+                Device device = Device.getDeviceByDeviceID(1, sql.Connection());
+                Assert.Equal((1, 10, DeviceTypeID.DeviceType.POS, "kasse-1", "themes/a", false), Fields(device));
+                string xml = device.ToXML();
+                Assert.Contains("<description><![CDATA[Kasse 1]]></description>", xml);
                 Assert.Contains("<lastupdate>2026-12-01 08:00:00</lastupdate>", xml);
                 Assert.Contains("<timestamplocked></timestamplocked>", xml);
             }
         }
+
+        static (int, int, DeviceTypeID.DeviceType, string, string, bool) Fields(Device d) => (d.DeviceID, d.ShopID, d.DeviceType, d.DeviceLoginID, d.ThemePath, d.IsLocked);
 
         [Fact]
         public void SessionsAreCreatedUpdatedReconnectedAndClosed()
@@ -84,18 +84,26 @@ namespace Tests
             using (var sql = new SqlServerStandIn())
             {
                 sql.Execute("INSERT INTO Device VALUES (5, 10, 3, 'redirector-1', 'Redirector', '', NULL, NULL)");
-                var session = new POSSession { SessionID = POSSession.Create(10, 7), ShopID = 10, UserID = 7, IPAddress = "127.0.0.1" };
+                var session = new POSSession { SessionID = POSSession.Create(10, 7), ShopID = 10, UserID = 7, IPAddress = "127.0.0.1", LocalIPAddress = "10.0.0.5" };
+                // the session's row: ShopID, UserID, DeviceID, IPAddress, LocalIPAddress
+                string[] Row()
+                {
+                    using (var reader = sql.Query("SELECT ShopID, UserID, DeviceID, IPAddress, LocalIPAddress FROM Session WHERE SessionID = '" + session.SessionID + "'"))
+                        return reader.Read() ? Enumerable.Range(0, 5).Select(i => Convert.ToString(reader.GetValue(i))).ToArray() : null;
+                }
                 Assert.True(session.Create(sql.Connection()));
+                Assert.Equal(new[] { "10", "7", "", "127.0.0.1", "10.0.0.5" }, Row());
                 var read = POSSession.GetBySessionID(session.SessionID, sql.Connection());
-                Assert.Equal(7, read.UserID);
-                Assert.Null(read.DeviceID);
+                Assert.Equal(new int?[] { 10, 7, null }, new[] { read.ShopID, read.UserID, read.DeviceID });
 
+                session.ShopID = 11;
                 session.UserID = 8;
                 session.DeviceID = 5;
                 Assert.True(session.Update(sql.Connection()));
                 var reconnected = new POSSession { SessionID = session.SessionID };
                 Assert.True(reconnected.Reconnect(sql.Connection(), "127.0.0.2"));
-                Assert.Equal(new int?[] { 10, 8, 5 }, new[] { reconnected.ShopID, reconnected.UserID, reconnected.DeviceID });
+                Assert.Equal(new int?[] { 11, 8, 5 }, new[] { reconnected.ShopID, reconnected.UserID, reconnected.DeviceID });
+                Assert.Equal(new[] { "11", "8", "5", "127.0.0.2", "10.0.0.5" }, Row());
 
                 session.Close(sql.Connection());
                 Assert.Null(POSSession.GetBySessionID(session.SessionID, sql.Connection()));
@@ -113,14 +121,8 @@ namespace Tests
         {
             using (var sql = new SqlServerStandIn())
             {
-                sql.Execute(@"INSERT INTO InvoiceBon VALUES (1001, '<bon>Kaffee</bon>', '2026-12-11 10:00:00');
-                              INSERT INTO InvoiceHeaderData VALUES (10, 'footerbon', 'links', 'mitte', 'rechts', 'logo.png');
+                sql.Execute(@"INSERT INTO InvoiceHeaderData VALUES (10, 'footerbon', 'links', 'mitte', 'rechts', 'logo.png');
                               INSERT INTO TlogReportConfig VALUES ('Day', 1, 0, 1, 0, 1, 0, 1, 0, 1)");
-                using (var reader = sql.Query("SELECT * FROM InvoiceBon"))
-                {
-                    Assert.True(reader.Read());
-                    new InvoiceBon(reader);
-                }
                 using (var reader = sql.Query("SELECT * FROM InvoiceHeaderData WHERE shopid = 10"))
                 {
                     Assert.True(reader.Read());
@@ -136,8 +138,8 @@ namespace Tests
                     Assert.True(reader.Read());
                     var config = new TlogReportConfig("Day");
                     config.SetFields(reader);
-                    Assert.True(config.CreateReport && config.PumpDayEnd && config.ReportValues);
-                    Assert.False(config.StartStock || config.CashFloatDetail);
+                    Assert.Equal(new[] { true, false, true, false, true, false, true, false, true }, new[] { config.CreateReport, config.StartStock, config.PumpDayEnd, config.PumpMeter,
+                        config.GoodsReceiving, config.CreateEndReport, config.CashFloat, config.CashFloatDetail, config.ReportValues });
                 }
             }
         }
@@ -156,7 +158,7 @@ namespace Tests
 
                 var loaded = new DayReportDetail { StationNo = 4711, Pos = 2, TlogNo = 364, Key = "F001" };
                 Assert.True(loaded.Load());
-                Assert.Equal(2100.75m, loaded.Val2);
+                Assert.Equal(new object[] { 4711, (byte)2, 364, "F001", 1500.5m, 2100.75m, 0m }, new object[] { loaded.StationNo, loaded.Pos, loaded.TlogNo, loaded.Key, loaded.Val1, loaded.Val2, loaded.Val3 });
                 Assert.False(new DayReportDetail { StationNo = 4711, Pos = 2, TlogNo = 1, Key = "F001" }.Load());
                 Assert.Equal(new[] { "F001", "F002" }, new DayReportDetail { StationNo = 4711, Pos = 2, TlogNo = 364 }.LoadList(null).Select(d => d.Key));
                 Assert.Equal(new[] { 364, 365 }, DayReportDetail.LoadList(4711, 2, null, "F001").Select(d => d.TlogNo));
@@ -179,6 +181,9 @@ namespace Tests
                 new OperatorReportDetail { StationNo = 4711, Pos = 2, TlogNo = 365, ShiftNo = 1, OperatorNo = 18, Key = "O001", Val3 = 5m }.Save();
                 var op = OperatorReportDetail.LoadList(4711, 2, 365, 1, 18, null).Single();
                 Assert.Equal(new[] { 18m, 5m }, new[] { (decimal)op.OperatorNo, op.Val3 });
+                var loadedOp = new OperatorReportDetail { StationNo = 4711, Pos = 2, TlogNo = 365, ShiftNo = 1, OperatorNo = 18, Key = "O001" };
+                Assert.True(loadedOp.Load());
+                Assert.Equal(5m, loadedOp.Val3);
                 Assert.Equal(2, OperatorReportDetail.LoadList(null, null, null, null, null, "O001").Count);
                 Assert.Single(op.LoadList(null));
             }

@@ -106,15 +106,17 @@ namespace Tests
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            var received = Task.Run(() =>
+            var received = Task.Run(() => Enumerable.Range(1, 3).Select(i =>
             {
                 var ctx = listener.GetContext();
-                string query = ctx.Request.Url.Query;
+                string query = ctx.Request.QueryString["phone"] + " " + ctx.Request.QueryString["text"];
                 ctx.Response.Close();
                 return query;
-            });
-            Assert.True(InvoiceSendTo.sendSMS(Config.SMS.Url, "+49123", "Ihre Rechnung", out string message), message);
-            Assert.Equal("?phone=+49123&text=Ihre%20Rechnung", received.Result);
+            }).ToArray());
+            string message = null;
+            for (int i = 1; i <= 3; i++)
+                Assert.True(InvoiceSendTo.sendSMS(Config.SMS.Url, "+4917612345678", "Danke & bis bald #" + i, out message), message);
+            Assert.Equal(Enumerable.Range(1, 3).Select(i => "+4917612345678 Danke & bis bald #" + i), received.Result);
             listener.Stop();
 
             Assert.False(InvoiceSendTo.sendSMS(Config.SMS.Url, "+49123", "x", out message));
@@ -154,10 +156,11 @@ namespace Tests
             File.WriteAllText(Path.Combine(dir, "2020-01-02.log"), "alt");
 
             OTLogger.Debug("Kasse gestartet");
+            OTLogger.Debug("Bon 2024 gedruckt");
 
             var files = Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f).ToArray();
             Assert.Equal(new[] { "2020-01-02.log", DateTime.Now.ToString("yyyy-MM-dd") + ".log" }, files);
-            Assert.Contains("Kasse gestartet", File.ReadAllText(Path.Combine(dir, files[1])));
+            Assert.Equal(new[] { "Kasse gestartet", "Bon 2024 gedruckt" }, File.ReadAllLines(Path.Combine(dir, files[1])));
         }
 
         [Fact]

@@ -18,19 +18,21 @@ namespace Tests
         {
             public ManualResetEvent Release = new ManualResetEvent(true);
             public string Label;
+            public TimeoutInfo Timeout;
+            public int Answer;
             public TypingTextInput(string id) : base(id) { }
-            public override int GetText(ref string text, string label, TimeoutInfo ti) { Release.WaitOne(); Label = label; text = "12.50"; return 0; }
+            public override int GetText(ref string text, string label, TimeoutInfo ti) { Release.WaitOne(); Label = label; Timeout = ti; text = "12.50"; return Answer; }
             public override void SetImage(System.Drawing.Bitmap bitmap) { }
         }
 
         class ClickingMsgBox : HIDdevMSGBOX.Server
         {
-            public TIMEOUTTYPE TimeoutType;
-            public int Shown;
+            public TimeoutInfo Timeout;
+            public int Shown, Answer;
             public ClickingMsgBox(string id) : base(id) { }
             public override int MsgBox(ref HIDdevMSGBOX.BUTTONCLICKED clicked, HIDdevMSGBOX.TYPE type, string text, HIDdevMSGBOX.BUTTONSCOMBINATION buttons, HIDdevMSGBOX.COLOR color, TimeoutInfo ti)
             {
-                TimeoutType = ti.type; Shown++; clicked = HIDdevMSGBOX.BUTTONCLICKED.YES; return 0;
+                Timeout = ti; Shown++; clicked = HIDdevMSGBOX.BUTTONCLICKED.YES; return Answer;
             }
         }
 
@@ -41,26 +43,30 @@ namespace Tests
             return port;
         }
 
-        [Fact]
-        public void ClientGetsTextButtonDevicesAndMacroFromServer()
+        /// <summary>an HID server with the devices on a free port, and the client with its stubs connected to it</summary>
+        static HIDserver Serve(HIDserver.DeviceProcessor[] devices, HIDclient client, params HIDclient.DeviceStub[] stubs)
         {
             int port = FreePort();
             var server = new HIDserver("TESTSERVER", port);
+            foreach (var device in devices) server.RegisterDeviceProcessorInstance(device);
+            Assert.Equal(0, server.Start());
+            foreach (var stub in stubs) client.AssignDeviceStub(stub);
+            Assert.Equal(0, client.Initialize("127.0.0.1", port));
+            return server;
+        }
+
+        [Fact]
+        public void ClientGetsTextButtonDevicesAndMacroFromServer()
+        {
             var input = new TypingTextInput("A");
             var box = new ClickingMsgBox("A");
-            server.RegisterDeviceProcessorInstance(input);
-            server.RegisterDeviceProcessorInstance(box);
-            Assert.Equal(0, server.Start());
+            var client = new HIDclient("tester");
+            var textClient = new HIDdevTEXTINPUT.Client("A");
+            var boxClient = new HIDdevMSGBOX.Client("A");
+            var missing = new HIDdevTEXTINPUT.Client("B");
+            var server = Serve(new HIDserver.DeviceProcessor[] { input, box }, client, textClient, boxClient, missing);
             try
             {
-                var client = new HIDclient("tester");
-                var textClient = new HIDdevTEXTINPUT.Client("A");
-                var boxClient = new HIDdevMSGBOX.Client("A");
-                var missing = new HIDdevTEXTINPUT.Client("B");
-                client.AssignDeviceStub(textClient);
-                client.AssignDeviceStub(boxClient);
-                client.AssignDeviceStub(missing);
-                Assert.Equal(0, client.Initialize("127.0.0.1", port));
                 Assert.Equal("TESTSERVER", client.SERVERNAME);
 
                 string text = "";
@@ -71,7 +77,7 @@ namespace Tests
                 var clicked = HIDdevMSGBOX.BUTTONCLICKED.UNDEFINIED;
                 Assert.Equal(HIDclient.DeviceStub.REQUESTRESULT.OK, boxClient.MsgBox(ref clicked, HIDdevMSGBOX.TYPE.QUESTION, 5000, "Trinkgeld?", HIDdevMSGBOX.BUTTONSCOMBINATION.YESNO, HIDdevMSGBOX.COLOR.WHITE, TIMEOUTTYPE.SOFT));
                 Assert.Equal(HIDdevMSGBOX.BUTTONCLICKED.YES, clicked);
-                Assert.Equal(TIMEOUTTYPE.SOFTTIMEOUT, box.TimeoutType);
+                Assert.Equal(TIMEOUTTYPE.SOFTTIMEOUT, box.Timeout.type);
 
                 Assert.Equal(HIDclient.DeviceStub.REQUESTRESULT.ERROR_DEVICESELECTION, missing.GetText(ref text, 5000, "", "", TIMEOUTTYPE.NOTIMEOUT));
 
@@ -90,6 +96,33 @@ namespace Tests
                 Assert.True(macro.Append("2", boxClient.MsgBox_ConstructRequestXML(HIDdevMSGBOX.TYPE.INFORMATION, 0, "zwei", HIDdevMSGBOX.BUTTONSCOMBINATION.OK, HIDdevMSGBOX.COLOR.WHITE, TIMEOUTTYPE.HARD)));
                 Assert.Equal(0, macro.Execute(client));
                 Assert.Equal(3, box.Shown);
+                client.Shutdown();
+            }
+            finally { server.Shutdown(); }
+        }
+
+        [Fact]
+        public void DevicesTimeoutAndCancelReachTheClient()
+        {
+            var input = new TypingTextInput("A");
+            var box = new ClickingMsgBox("A");
+            var client = new HIDclient("tester");
+            var textClient = new HIDdevTEXTINPUT.Client("A");
+            var boxClient = new HIDdevMSGBOX.Client("A");
+            var server = Serve(new HIDserver.DeviceProcessor[] { input, box }, client, textClient, boxClient);
+            try
+            {
+                string text = "";
+                var clicked = HIDdevMSGBOX.BUTTONCLICKED.UNDEFINIED;
+                // the device answers -1 for a timeout, -2 for a cancel
+                foreach (var answer in new[] { (-1, HIDclient.DeviceStub.REQUESTRESULT.REQUESTTIMEOUT), (-2, HIDclient.DeviceStub.REQUESTRESULT.CANCELBYUSER) })
+                {
+                    input.Answer = box.Answer = answer.Item1;
+                    Assert.Equal(answer.Item2, textClient.GetText(ref text, 3000, "", "Trinkgeld", TIMEOUTTYPE.HARD));
+                    Assert.Equal(answer.Item2, boxClient.MsgBox(ref clicked, HIDdevMSGBOX.TYPE.QUESTION, 4000, "Trinkgeld?", HIDdevMSGBOX.BUTTONSCOMBINATION.YESNO, HIDdevMSGBOX.COLOR.WHITE, TIMEOUTTYPE.SOFT));
+                }
+                Assert.Equal((3000, TIMEOUTTYPE.HARDTIMEOUT), (input.Timeout.ms, input.Timeout.type));
+                Assert.Equal((4000, TIMEOUTTYPE.SOFTTIMEOUT), (box.Timeout.ms, box.Timeout.type));
                 client.Shutdown();
             }
             finally { server.Shutdown(); }

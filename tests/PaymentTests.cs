@@ -79,6 +79,8 @@ namespace Tests
                 pos.Expect("<caps>input</caps>");
                 pos.Send(Payment.Replace("<enabletip>true</enabletip>", ""));
                 pos.Expect("<type>paymentcarddone</type>");
+                pos.Send(ProgramTests.PrintMessage(1)); // after a print the printer's paper is read again
+                Assert.Contains("<status><![CDATA[done]]></status>", pos.Expect("<type>invoiceprintstatus</type>"));
                 pos.Send("<message><header><id>pos-3</id><type>accountingcardstart</type><device>pos</device></header></message>");
                 string done = pos.Expect("<type>accountingcarddone</type>");
                 Assert.Contains("<done>True</done>", done);

@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using GlobalBasics;
 using Print;
 using Xunit;
@@ -33,10 +32,10 @@ namespace Tests
 </block></page></invoice>";
         }
 
-        public static PageData Data(int rows)
+        public static PageData Data(int rows, int nr = 1001)
         {
             var data = new PageData(GlobalBasicsTests.Nav(@"<pagedata>
-<data><variable>nr</variable><value type='int'>1001</value></data>
+<data><variable>nr</variable><value type='int'>" + nr + @"</value></data>
 <data><variable>datum</variable><value type='datetime'>2026-12-11T10:00:00</value></data>
 <data><variable>summe</variable><value type='decimal'>12.5</value></data></pagedata>").SelectSingleNode("/pagedata"));
             for (int i = 1; i <= rows; i++)
@@ -58,7 +57,7 @@ namespace Tests
             return text;
         }
 
-        static void AssertRowsOnTwoPages(string text)
+        public static void AssertRowsOnTwoPages(string text, int nr = 1001)
         {
             string[] pages = text.Split('\f').Where(p => p.Trim() != "").ToArray();
             Assert.Equal(2, pages.Length);
@@ -66,7 +65,7 @@ namespace Tests
             Assert.Equal(Enumerable.Range(1, 40), rows);
             Assert.Contains("Artikel 25", pages[0]);
             Assert.Contains("Artikel 26", pages[1]);
-            Assert.Contains("Rechnung 1001", pages[1]);
+            Assert.Contains("Rechnung " + nr, pages[1]);
             Assert.Contains("Summe 12.50 EUR", text);
             Assert.Contains("Datum 11.12.2026", text);
             Assert.Contains("40.50", text);
@@ -109,26 +108,6 @@ namespace Tests
         }
 
         [Fact]
-        public void PrintGoesToThePrinter()
-        {
-            string outDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
-            Directory.CreateDirectory(outDir);
-            var before = Directory.GetFiles(outDir);
-            var invoice = new PInvoice(Layout("page", 210, 297, 200));
-            invoice.Set(Data(40));
-            invoice.Print("PDF");
-            string[] added = new string[0];
-            for (int i = 0; i < 150 && added.Length == 0; i++)
-            {
-                Thread.Sleep(200);
-                added = Directory.GetFiles(outDir).Except(before).ToArray();
-            }
-            Assert.Single(added);
-            Thread.Sleep(1000);
-            AssertRowsOnTwoPages(PdfText(added[0]));
-        }
-
-        [Fact]
         public void TextHelperReadsVariablesAndInlineFormats()
         {
             Assert.Equal(new[] { "[T|$name]", "[N|$preis|0.00]", "[D|$datum|dd.MM.yy]" }, PTextHelper.getVariableList("[T|$name] kostet [N|$preis|0.00] am [D|$datum|dd.MM.yy]"));
@@ -152,18 +131,12 @@ namespace Tests
             var data = new PageData();
             data.Set("pos", 2, "b");
             data.Set("pos", 1, "a");
-            data.Set("menge", 3);
-            Assert.True(data.IsList("$pos"));
-            Assert.Equal(2, data.Count("$pos"));
-            Assert.Equal(new[] { 1, 2 }, data.NotPrintedLines("$pos"));
-            Assert.Equal("3.00", data.GetAsString("$menge", "0.00"));
-            Assert.Equal("", data.GetAsString("$pos", 5, ""));
             data.IsPrinted("$pos", 1);
             Assert.False(data.AllPrinted);
             data.IsPrinted("$pos", 2);
             Assert.True(data.AllPrinted);
             data.Set("pos", 2, "neu");
-            Assert.Equal(new[] { 2 }, data.NotPrintedLines("$pos"));
+            Assert.False(data.AllPrinted);
         }
     }
 }

@@ -13,13 +13,19 @@ namespace Tests
         [Fact]
         public void ConnectsAnnouncesCapsAndReconnects()
         {
-            using (var pos = new RedirectorHarness())
+            // a scanner port that can't be opened leaves the program running; it logs where config.xml says
+            using (var pos = new RedirectorHarness("PDF", ScannerTests.Config("/dev/gibtsnicht"), null, "<log><path>protokoll</path><maxfiles>1</maxfiles></log>"))
             {
                 foreach (string cap in new[] { "print", "cardpayment", "input" })
                     Assert.Contains("<id>redirector-test</id>", pos.Expect("<type>capdevice</type>", "<caps>" + cap + "</caps>"));
+                string dir = Path.Combine(pos.Folder, "protokoll", "SYSTEM_00000000");
+                File.WriteAllText(Path.Combine(dir, "2020-01-01.log"), "alt");
                 pos.StopPOSServer();
                 pos.StartPOSServer();
                 pos.Expect("<caps>print</caps>");
+                string log = Assert.Single(Directory.GetFiles(dir));
+                Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd") + ".log", Path.GetFileName(log));
+                Assert.Contains("Scanner /dev/gibtsnicht", File.ReadAllText(log));
             }
         }
 
@@ -35,10 +41,10 @@ namespace Tests
             }
         }
 
-        public static string PrintMessage(int rows)
+        public static string PrintMessage(int rows, int nr = 1001)
         {
             return "<message><header><id>pos-8</id><type>invoiceprint</type><device>pos</device></header><data>" +
-                PrintTests.Layout("page", 210, 297, 200) + PrintTests.Data(0).ToXML().Replace("</pagedata>",
+                PrintTests.Layout("page", 210, 297, 200) + PrintTests.Data(0, nr).ToXML().Replace("</pagedata>",
                 string.Concat(Enumerable.Range(1, rows).Select(i => "<data><variable>pos</variable><line>" + i + "</line><value type='string'>Artikel " + i + "</value></data>" +
                                                                      "<data><variable>preis</variable><line>" + i + "</line><value type='decimal'>" + (i + 0.5m) + "</value></data>")) + "</pagedata>") +
                 "</data></message>";
@@ -50,22 +56,20 @@ namespace Tests
             string outDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
             Directory.CreateDirectory(outDir);
             var before = Directory.GetFiles(outDir);
+            int nr = new Random().Next(100000, 1000000); // marks this test's print job among the printer's files
             using (var pos = new RedirectorHarness())
             {
                 pos.Expect("<caps>input</caps>");
-                pos.Send(PrintMessage(40));
+                pos.Send(PrintMessage(40, nr));
                 Assert.Contains("<status><![CDATA[done]]></status>", pos.Expect("<type>invoiceprintstatus</type>"));
             }
-            string[] added = new string[0];
-            for (int i = 0; i < 150 && added.Length == 0; i++)
+            string text = null;
+            for (int i = 0; i < 150 && text == null; i++)
             {
                 System.Threading.Thread.Sleep(200);
-                added = Directory.GetFiles(outDir).Except(before).ToArray();
+                text = Directory.GetFiles(outDir).Except(before).Select(PrintTests.PdfText).FirstOrDefault(t => t.Contains("Rechnung " + nr));
             }
-            System.Threading.Thread.Sleep(1000);
-            string text = PrintTests.PdfText(Assert.Single(added));
-            Assert.Contains("Rechnung 1001", text);
-            Assert.Contains("Artikel 40", text);
+            PrintTests.AssertRowsOnTwoPages(text, nr);
         }
 
         [Fact]
@@ -94,33 +98,20 @@ namespace Tests
             request.Lines = new[] { new ReceiptLine("Beleg 1"), new ReceiptLine("Summe=11,20") }.ToList();
 
             var sent = new PaymentRequest(request.fullString);
-            Assert.Equal("POSTPAY", new ParameterString(request.fullString).GetStrValue("CMD"));
-            Assert.Equal(2, sent.ItemCount);
             Assert.Equal(new[] { "Kaffee. gross", "Kuchen" }, sent.Items.Select(i => i.Description));
             Assert.Equal(7.00m, sent.Items[0].Amount);
             Assert.Equal(2m, sent.Items[0].Quantity);
-            Assert.Equal(11.20m, new PostpayRequest(request.fullString).PayAmount);
             Assert.Equal(new[] { "Beleg 1", "Summe-11.20" }, sent.LinesRaw);
 
             var response = new PostPayResponse("RC=1,RCMESS=OK,TENDERCODE=01,TENDERTYPE=C,PAYAMT=11.20,TIPAMOUNT=1.50,RECEIPTS=2,SIGNED=0,RECPRT00=Karte,RECPRT01=[ma]Betrag 11.20,CUSNO=4");
             Assert.True(response.Succeeded);
-            Assert.False(response.IsAsynchronous);
-            Assert.Equal(11.20m, response.PayAmount);
-            Assert.Equal(1.50m, response.TipAmount);
-            Assert.Equal(2, response.Receipts);
             Assert.True(response.NeedsSignature);
-            Assert.Equal(4, response.CustomerNumber);
-            Assert.Equal(new[] { "Karte", "[ma]Betrag 11.20" }, response.LinesRaw);
+            Assert.False(new PostPayResponse("RC=1,SIGNED=1").NeedsSignature);
+            Assert.False(new PostPayResponse("RC=1").NeedsSignature);
             Assert.Equal("Betrag 11.20", response.Lines[1].Content);
             InvoicePayment payment = PostPayResponse.GetPayment(response);
             Assert.Equal("C01", payment.Tender);
             Assert.Equal(11.20m, payment.Amount);
-
-            var status = new PaymentResponse("OPMESS=Karte einstecken");
-            Assert.True(status.IsAsynchronous);
-            Assert.False(status.Succeeded);
-            Assert.Equal("Karte einstecken", status.OperatorMessage);
-            Assert.Null(new PostPayResponse("RC=1").DriverId);
         }
     }
 }

@@ -16,10 +16,10 @@ namespace Tests
         Process posServer, redirector, terminal;
         readonly BlockingCollection<string> received = new BlockingCollection<string>();
 
-        public RedirectorHarness(string printer = "PDF", string scannerConfig = null, string preload = null)
+        public RedirectorHarness(string printer = "PDF", string scannerConfig = null, string preload = null, string moreConfig = "")
         {
             File.WriteAllText(Path.Combine(Folder, "config.xml"), "<config><websocketclient><device>ws://127.0.0.1:" + Port +
-                "/DEVICE/</device></websocketclient><localdeviceid>redirector-test</localdeviceid><printer>" + printer + "</printer></config>");
+                "/DEVICE/</device></websocketclient><localdeviceid>redirector-test</localdeviceid><printer>" + printer + "</printer>" + moreConfig + "</config>");
             if (scannerConfig != null) File.WriteAllText(Path.Combine(Folder, "configScanner.xml"), scannerConfig);
             StartPOSServer();
             redirector = Mono(Exe(typeof(POSConnection.CloudWebsocketClient)), "", true, preload);

@@ -6,6 +6,9 @@ namespace Tests
 {
     public class ScannerTests
     {
+        public static string Config(string port) => "<config><scanner><name>Test</name><port>" + port +
+            "</port><parity>None</parity><databits>8</databits><stopbits>One</stopbits><baudrate>9600</baudrate><rtsenabled>true</rtsenabled></scanner></config>";
+
         [Fact]
         public void ScannedCodesGoToThePOSServerTrimmedAndInOrder()
         {
@@ -15,8 +18,7 @@ namespace Tests
             {
                 string port = scanner.StandardOutput.ReadLine().Substring("port ".Length);
                 string preload = scanner.StandardOutput.ReadLine().Substring("LD_PRELOAD=".Length);
-                string config = "<config><scanner><name>Test</name><port>" + port + "</port><parity>None</parity><databits>8</databits><stopbits>One</stopbits><baudrate>9600</baudrate><rtsenabled>true</rtsenabled></scanner></config>";
-                using (var pos = new RedirectorHarness("PDF", config, preload))
+                using (var pos = new RedirectorHarness("PDF", Config(port), preload))
                 {
                     pos.Expect("<caps>input</caps>");
                     scanner.StandardInput.WriteLine("4006381333931");

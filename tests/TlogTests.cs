@@ -26,7 +26,7 @@ namespace Tests
             var tlog = new SerializedTlog();
             tlog.Records.Add(TlogDataRecordFactory.CreateInstance(10, 1));
             tlog.Records.Add(TlogDataRecordFactory.CreateInstance(20, 3));
-            tlog.Records.Add(TlogDataRecordFactory.CreateInstance(10, 1));
+            tlog.Records.Add(TlogDataRecordFactory.CreateInstance(30, 2));
             var xml = new StringBuilder();
             using (var writer = XmlWriter.Create(xml))
             {
@@ -38,7 +38,7 @@ namespace Tests
 
             var read = new SerializedTlog();
             read.ReadXml(XmlReader.Create(new StringReader(xml.ToString())));
-            Assert.Equal(new[] { "10/1", "20/3", "10/1" }, read.Records.Select(r => r.TypeCode + "/" + r.SubTypeCode));
+            Assert.Equal(new[] { "10/1", "20/3", "30/2" }, read.Records.Select(r => r.TypeCode + "/" + r.SubTypeCode));
 
             Assert.ThrowsAny<System.Exception>(() => new SerializedTlog().ReadXml(XmlReader.Create(new StringReader("<tlog><t ty='1'/></tlog>"))));
         }
@@ -55,9 +55,9 @@ namespace Tests
             Assert.Equal("Plugin.DayReport", day.GetType().FullName);
             Assert.Equal(new[] { 4711, 2, 365 }, new[] { day.StationNo, day.PosNo, day.TlogNo });
             IShiftReport shift = ShiftReportFactory.CreateInstance(4711, 2, 365, 3);
-            Assert.Equal(3, shift.ShiftNo);
+            Assert.Equal(new[] { 4711, 2, 365, 3 }, new[] { shift.StationNo, shift.PosNo, shift.TlogNo, shift.ShiftNo });
             IOperatorReport op = OperatorReportFactory.CreateInstance(4711, 2, 365, 3, 17);
-            Assert.Equal(17, op.OperatorNo);
+            Assert.Equal(new[] { 4711, 2, 365, 3, 17 }, new[] { op.StationNo, op.PosNo, op.TlogNo, op.ShiftNo, op.OperatorNo });
             Assert.NotSame(day, DayReportFactory.CreateInstance(1, 1, 1));
 
             Assert.Null(BarcodeFactory.CreateInstance(path));

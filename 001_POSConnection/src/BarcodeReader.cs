@@ -35,7 +35,16 @@ namespace BarcodeReader
             port = new SerialPort(portName, int.Parse(scanner.BaudRate), (Parity)Enum.Parse(typeof(Parity), scanner.Parity, true),
                 int.Parse(scanner.DataBits), (StopBits)Enum.Parse(typeof(StopBits), scanner.StopBits, true));
             port.RtsEnable = scanner.RTSEnabled.ToLower() == "true" || scanner.RTSEnabled == "1";
-            port.Open();
+            try
+            {
+                port.Open();
+            }
+            catch (Exception ex)
+            {
+                // ohne Scanner weiterlaufen
+                OTLogger.Debug("Scanner " + portName + ": " + ex.Message);
+                return;
+            }
             OTLogger.Debug("Scanner " + scanner.Name + " an " + portName);
 
             // Mono löst DataReceived nicht aus: eigener Lese-Thread

@@ -183,7 +183,9 @@ namespace POSConnection
                         {
                             var ps = new PrinterSettings();
                             ps.PrinterName = Config.Printer;
-                            format = ps.DefaultPageSettings.PaperSize.Kind.ToString().ToLower();
+                            // Mono liest Kind nach dem ersten Druck als Custom, der Papiername bleibt
+                            PaperSize paper = ps.DefaultPageSettings.PaperSize;
+                            format = (paper.Kind == PaperKind.Custom ? paper.PaperName : paper.Kind.ToString()).ToLower();
                             if (format.Equals("a4",StringComparison.InvariantCultureIgnoreCase))
                             {
                                 format = "a4";

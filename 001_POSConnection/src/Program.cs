@@ -1,5 +1,7 @@
 using System;
 using System.Threading;
+using GlobalBasics;
+using HelperBasics.Logger;
 
 namespace POSConnection
 {
@@ -11,6 +13,12 @@ namespace POSConnection
         /// </summary>
         public static void Main()
         {
+            // Protokoll nach config.xml (/config/log), sonst die Vorgaben des Loggers
+            if (Config.Log?.Path != null)
+            {
+                OTLogger.Path = Config.Log.Path;
+                OTLogger.MaxFiles = Config.Log.MaxFiles;
+            }
             CloudWebsocketClient client = new CloudWebsocketClient();
             client.Connect();
             if (Console.ReadLine() == null)

@@ -14,7 +14,7 @@ namespace GlobalBasics.Invoice
             Stream strm = null;
             StreamReader sr = null;
 
-            URL += "phone=" + Uri.EscapeUriString(phonenumber) + "&text=" + Uri.EscapeUriString(Text);
+            URL += "phone=" + Uri.EscapeDataString(phonenumber) + "&text=" + Uri.EscapeDataString(Text);
             try
             {
                 req = WebRequest.Create(URL);
@@ -22,6 +22,7 @@ namespace GlobalBasics.Invoice
                 strm = rsp.GetResponseStream();
                 sr = new StreamReader(strm);
                 string line = sr.ReadToEnd();
+                rsp.Close();
             }
             catch (Exception ex)
             {

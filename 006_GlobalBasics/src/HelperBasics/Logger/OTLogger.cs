@@ -27,7 +27,7 @@ namespace HelperBasics.Logger
 				{
 					Directory.CreateDirectory(saveDirectory);
 				}
-				File.AppendAllText(saveDirectory + saveFile, text, Encoding.UTF8);
+				File.AppendAllText(saveDirectory + saveFile, text + Environment.NewLine, Encoding.UTF8);
 				RemoveFiles(shopId);
 			}
 			catch

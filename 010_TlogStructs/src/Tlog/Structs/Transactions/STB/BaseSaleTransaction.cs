@@ -12,11 +12,6 @@ namespace Tlog.Structs.Transactions.STB
 
         public int ReceiptNo { get; set; }
 
-        public void ReadXml(XmlReader reader)
-        {
-            ReadHeaderRecord(reader);
-        }
-
         public override void WriteXml(XmlWriter writer)
         {
             WriteHeaderRecord(writer);
