@@ -41,10 +41,12 @@ namespace Tests
             {
                 pos.StartTerminal(100m, 2000);
                 pos.Expect("<caps>input</caps>");
-                pos.Send(Payment);
+                pos.Send(Payment.Replace("<format>", "<amount>8.50</amount><format>"));
                 pos.Expect("<type>showmessagebox</type>");
                 pos.Expect("<type>inputcancelrequest</type>");
-                Assert.Contains("<tipamount>0.00</tipamount>", pos.Expect("<type>paymentcarddone</type>"));
+                string done = pos.Expect("<type>paymentcarddone</type>");
+                Assert.Contains("<amount>8.50</amount>", done);
+                Assert.Contains("<tipamount>0.00</tipamount>", done);
             }
         }
 

@@ -30,8 +30,7 @@ namespace POSConnection.POSMessages
 
         private void setPOSMessage(POSMessage msg)
         {
-            int? amount= this.getAsInt("message/data/amount",null);
-            this.Amount = amount.HasValue ? (decimal?)amount.Value : null;
+            this.Amount = XMLHelper.getAsDecimal(this.xPathNav, "message/data/amount", null);
 
             this.Provider = this.getAsString("message/data/provider", null);
             this.NextDocumentNo = this.getAsInt("message/data/nextdocumentno", null);
