@@ -73,6 +73,12 @@ namespace Tests
                 Assert.Contains("<description><![CDATA[Kasse 1]]></description>", xml);
                 Assert.Contains("<lastupdate>2026-12-01 08:00:00</lastupdate>", xml);
                 Assert.Contains("<timestamplocked></timestamplocked>", xml);
+
+                // a failing database is an error, not an empty shop or an unknown device
+                sql.Execute("DROP TABLE Device");
+                Assert.Throws<SqlException>(() => Device.Load(10, null, sql.Connection()));
+                Assert.Throws<SqlException>(() => Device.getDeviceByDeviceLoginID("kasse-2", sql.Connection()));
+                Assert.Throws<SqlException>(() => Device.getDeviceByDeviceID(1, sql.Connection()));
             }
         }
 
@@ -95,6 +101,7 @@ namespace Tests
                 Assert.Equal(new[] { "10", "7", "", "127.0.0.1", "10.0.0.5" }, Row());
                 var read = POSSession.GetBySessionID(session.SessionID, sql.Connection());
                 Assert.Equal(new int?[] { 10, 7, null }, new[] { read.ShopID, read.UserID, read.DeviceID });
+                Assert.True(new POSSession { SessionID = session.SessionID }.Reconnect(sql.Connection(), "127.0.0.1")); // no device yet
 
                 session.ShopID = 11;
                 session.UserID = 8;
@@ -166,6 +173,7 @@ namespace Tests
                 var preceding = new DayReportDetail { StationNo = 4711, Pos = 2, TlogNo = 365, Key = "F001" }.GetPrecedingRecord();
                 Assert.Equal(364, preceding.TlogNo);
                 Assert.Equal(1500.5m, preceding.Val1);
+                Assert.Null(new DayReportDetail { StationNo = 4711, Pos = 2, TlogNo = 365, Key = "F009" }.GetPrecedingRecord());
 
                 new ShiftReportDetail { StationNo = 4711, Pos = 2, TlogNo = 364, ShiftNo = 3, Key = "S001", Val2 = 80m }.Save();
                 new ShiftReportDetail { StationNo = 4711, Pos = 2, TlogNo = 365, ShiftNo = 1, Key = "S001", Val2 = 90m }.Save();
@@ -174,6 +182,7 @@ namespace Tests
                 Assert.Equal(new[] { 364, 3 }, new[] { formerShift.TlogNo, formerShift.ShiftNo });
                 Assert.Equal(80m, formerShift.Val2);
                 Assert.Null(formerShift.GetPrecedingRecord());
+                Assert.Null(new ShiftReportDetail { StationNo = 4711, Pos = 2, TlogNo = 365, ShiftNo = 1, Key = "S009" }.GetPrecedingRecord());
                 Assert.Equal(2, ShiftReportDetail.LoadList(4711, 2, null, null).Count);
                 Assert.Single(shift.LoadList(null));
 

@@ -34,10 +34,10 @@ namespace Tests
    <vatcode><VatCode>A</VatCode><VatRate>19</VatRate></vatcode></invoiceitem>
  <invoiceitem><itemno>2</itemno><description>Kuchen</description><quantity>1</quantity><salesprice>5.00</salesprice><discount>0.80</discount><amount>4.20</amount></invoiceitem>
 </items>
-<payments><invoicepayment><tendertype>C</tendertype><tendercode>01</tendercode><amount>5</amount><tipamount>0.5</tipamount>
+<payments><invoicepayment><tendertype>C</tendertype><tendercode>01</tendercode><amount>5</amount><tipamount>0.5</tipamount><timestampcreated>2026-12-11T10:05:00</timestampcreated>
  <receiptlines>
-  <receiptLine linetype='text'><ContentCollection><string>Karte</string></ContentCollection><format>{0}</format><size>1</size><bold>1</bold><formattedvalue>Karte</formattedvalue></receiptLine>
-  <receiptLine linetype='image'><imageAsBase64>iVBORw0KGgo=</imageAsBase64></receiptLine>
+  <receiptLine linetype='text'><ContentCollection><string>Karte</string></ContentCollection><format>{0}</format><size>1</size><bold>1</bold><alignment>1</alignment><formattedvalue>Karte</formattedvalue></receiptLine>
+  <receiptLine linetype='image'><imageAsBase64>iVBORw0KGgo=</imageAsBase64><alignment>2</alignment></receiptLine>
  </receiptlines></invoicepayment></payments>
 </invoice>").SelectSingleNode("/invoice"));
 
@@ -45,7 +45,12 @@ namespace Tests
             Assert.Equal(5m, invoice.PayedAmount);
             Assert.False(invoice.IsFinished);
 
-            var again = new Invoice(Nav(invoice.ToXML()).SelectSingleNode("/invoice"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH"); // another calendar
+            string written;
+            try { written = invoice.ToXML(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            var again = new Invoice(Nav(written).SelectSingleNode("/invoice"));
             var items = again.Items.OfType<InvoiceItem>().ToList();
             Assert.Equal(new[] { "Kaffee", "Kuchen" }, items.Select(i => i.Description));
             Assert.Equal(7.00m, items[0].Amount);
@@ -60,6 +65,19 @@ namespace Tests
             Assert.Equal("Karte", ((TextReceiptLine)payment.ReceiptLines[0]).FormattedValue);
             Assert.True(((TextReceiptLine)payment.ReceiptLines[0]).Bold);
             Assert.Equal("iVBORw0KGgo=", ((ImageReceiptLine)payment.ReceiptLines[1]).Base64EncodedImage);
+            Assert.Equal(new[] { Alignment.CENTER, Alignment.RIGHT }, new[] { ((TextReceiptLine)payment.ReceiptLines[0]).Alignment, ((ImageReceiptLine)payment.ReceiptLines[1]).Alignment });
+            Assert.Equal(new DateTime(2026, 12, 11, 10, 5, 0), payment.TimestampCreated);
+            Assert.Equal(7m, new InvoiceItem { Quantity = 2, SalesPrice = 3.5m }.Amount); // no discount given
+
+            var content = new System.Text.StringBuilder();
+            using (var writer = System.Xml.XmlWriter.Create(content, new System.Xml.XmlWriterSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment }))
+                new ContentCollection { "Karte", "Betrag" }.ConvertToXml(writer);
+            var contentRead = new ContentCollection();
+            contentRead.Read(content.ToString());
+            Assert.Equal(new object[] { "Karte", "Betrag" }, contentRead);
+            var configured = new TextReceiptLine("{0}");
+            configured.FromConfig(Nav("<line bold='true'/>").SelectSingleNode("/line"));
+            Assert.True(configured.Bold);
             Assert.Equal(11.20m, again.Amount);
 
             payment.Amount = 11.20m;
@@ -92,6 +110,12 @@ namespace Tests
             Assert.Equal("wss://new/POS/", Config.WebSocketConnectionPOS);
             Assert.Equal("wss://new/R/", Config.WebSocketConnectionRedirector);
             Assert.Equal("https://new", Config.Url);
+
+            // a mail section without a port keeps the default port, and the settings after it are read
+            File.WriteAllText(file, "<config><printer>Bon</printer><mail><host>127.0.0.1</host></mail><log><maxfiles>4</maxfiles></log></config>");
+            Config.ReLoad();
+            Assert.Equal(587, Config.Mail.Port);
+            Assert.Equal(4, Config.Log.MaxFiles);
         }
 
         [Fact]

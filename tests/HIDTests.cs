@@ -129,6 +129,38 @@ namespace Tests
         }
 
         [Fact]
+        public void CommentedEmptyAndCutOffRequestsLeaveTheServerServing()
+        {
+            var box = new ClickingMsgBox("A");
+            var client = new HIDclient("tester");
+            var boxClient = new HIDdevMSGBOX.Client("A");
+            var server = Serve(new HIDserver.DeviceProcessor[] { box }, client, boxClient);
+            try
+            {
+                string answer = "";
+                Assert.Equal(0, client.SendReceive("<HID><REQ><!-- Trinkgeld -->" + boxClient.MsgBox_ConstructRequestXML(HIDdevMSGBOX.TYPE.QUESTION, 0, "Trinkgeld?",
+                    HIDdevMSGBOX.BUTTONSCOMBINATION.YESNO, HIDdevMSGBOX.COLOR.WHITE, TIMEOUTTYPE.NOTIMEOUT) + "</REQ></HID>", ref answer, 5000));
+                Assert.Contains("brief='OK'", answer);
+                Assert.Equal(1, box.Shown);
+
+                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    socket.Connect("127.0.0.1", server.ServerPort);
+                    var empty = new HIDsys.HIDprotocol(1, System.Guid.NewGuid(), "");
+                    Assert.Equal(0, HIDsys.ProtoSend(socket, ref empty));
+                    var reply = new HIDsys.HIDprotocol();
+                    Assert.Equal(0, HIDsys.ProtoRecv(socket, ref reply, 5000));
+                    Assert.Contains("Malformed xml", reply.msgtext);
+                    socket.Send(empty.msgbuf, 0, 20, SocketFlags.None); // half a header, then the client is gone
+                }
+                for (int i = 0; i < 50 && !server.DumpStatus().Contains(" 1 Connections."); i++) Thread.Sleep(100);
+                Assert.Contains(" 1 Connections.", server.DumpStatus());
+                client.Shutdown();
+            }
+            finally { server.Shutdown(); }
+        }
+
+        [Fact]
         public void BusyDeviceIsLockedForAnotherClient()
         {
             int port = FreePort();

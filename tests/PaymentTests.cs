@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -63,13 +64,31 @@ namespace Tests
                 pos.Send(Payment.Replace("<enabletip>true</enabletip>", ""));
                 Assert.Contains("<errormsg><![CDATA[Zahlung abgelehnt]]></errormsg>", pos.Expect("<type>invoicepaymentstatus</type>"));
 
+                // the terminal goes away while it asks for the tip
+                pos.Send(Payment.Replace("<format>", "<amount>8.50</amount><format>"));
+                pos.Expect("<type>showmessagebox</type>");
                 pos.StopTerminal();
+                Assert.Contains("<errormsg><![CDATA[Fehler: Keine Antwort auf Zahlungsanforderung erhalten!]]></errormsg>", pos.Expect("<type>invoicepaymentstatus</type>"));
+
                 pos.Send(Payment);
                 Assert.Contains("<status><![CDATA[error]]></status>", pos.Expect("<type>invoicepaymentstatus</type>"));
 
                 pos.Send("<message><header><id>pos-2</id><type>hello</type><device>pos</device></header></message>");
                 pos.Expect("<type>hello</type>");
             }
+        }
+
+        [Fact]
+        public void CardStartAndMessageBoxWriteWhatTheyHold()
+        {
+            var start = new POSConnection.POSMessages.POSMessagePaymentCardStart(new POSConnection.POSMessages.POSMessagePaymentCardStart { EnableTip = true, Amount = 8.50m }.ToXml());
+            Assert.True(start.EnableTip);
+            Assert.Equal(8.50m, start.Amount);
+            Assert.Null(start.Invoice);
+
+            var box = new POSConnection.POSMessages.PosMessageMessageBoxRequest { Text = "Nochmal?", Buttons = POSConnection.POSMessages.PosMessageMessageBoxRequest.Buttonscombination.ABORTRETRYIGNORE };
+            string xml = box.ToXML("server", GlobalBasics.DeviceTypeID.DeviceType.LocalTCP);
+            Assert.Equal(new[] { "ABORT", "RETRY", "IGNORE" }, System.Text.RegularExpressions.Regex.Matches(xml, @"<data_value><!\[CDATA\[(\w+)\]\]>").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]

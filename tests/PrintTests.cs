@@ -121,6 +121,11 @@ namespace Tests
             Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), font.SystemColor.ToArgb());
             Assert.Equal(30m, PTextHelper.InlineWidthFormat("Text[W|30]", 80m));
             Assert.Equal("Text", PTextHelper.RemoveInlineFormat("[F|B]Text[W|30]"));
+            Assert.Equal("Text", PTextHelper.RemoveInlineFormat("[f|b]Text[w|30]"));
+            font = PTextHelper.InlineTextFormat("[F|C:#0000BB]Text", new PFont(null));
+            Assert.False(font.Bold); // the B of the colour
+            Assert.Equal(Color.FromArgb(0, 0, 0xBB).ToArgb(), font.SystemColor.ToArgb());
+            Assert.Equal(8m, PTextHelper.InlineTextFormat("[F|S:8]Text", new PFont(null)).Size);
             Assert.Equal(new[] { "eins zwei", "drei" }, PTextHelper.WrapText("eins zwei drei", 10));
             Assert.Equal(1.5m, PTextHelper.Padding("1.5 2 3 4")["left"]);
         }

@@ -102,6 +102,11 @@ namespace Tests
             Assert.Equal(7.00m, sent.Items[0].Amount);
             Assert.Equal(2m, sent.Items[0].Quantity);
             Assert.Equal(new[] { "Beleg 1", "Summe-11.20" }, sent.LinesRaw);
+            Assert.Equal(sent.SeqNo, sent.SeqNo); // a number once given stays
+            Assert.Contains("SEQNO=" + sent.SeqNo + ",", sent.fullString);
+            var line = new ReceiptLine();
+            line.Read(new ReceiptLine("Summe <11,20>").ConvertToXml());
+            Assert.Equal("Summe <11,20>", line.Content);
 
             var response = new PostPayResponse("RC=1,RCMESS=OK,TENDERCODE=01,TENDERTYPE=C,PAYAMT=11.20,TIPAMOUNT=1.50,RECEIPTS=2,SIGNED=0,RECPRT00=Karte,RECPRT01=[ma]Betrag 11.20,CUSNO=4");
             Assert.True(response.Succeeded);

@@ -67,6 +67,7 @@ namespace POSConnection
             finally
             {
                 webSocket.OnMessage -= onMessage;
+                received.Close();
             }
         }
     }

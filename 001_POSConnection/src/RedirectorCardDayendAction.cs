@@ -32,6 +32,10 @@ namespace POSConnection
             {
                 Payment.DayEndRequest dayEndRequest = new Payment.DayEndRequest();
                 var response = SendRequest(dayEndRequest);
+                if (response == null)
+                {
+                    throw new Exception("Keine Antwort auf Tagesabschlussanforderung erhalten!");
+                }
 
                 posMessageDone = new POSMessageAccountingCardDone();
                 posMessageDone.Done = response.Succeeded;

@@ -120,6 +120,11 @@ namespace POSConnection
                 response = SendRequest(payrequest);
                 if (response == null)
                 {
+                    // Fehlermeldung
+                    POSMessageInfoText m = new POSMessageInfoText();
+                    m.Text = "Fehler: Keine Antwort auf Zahlungsanforderung erhalten!";
+                    WebSocket.Send(m.XML("server", GlobalBasics.DeviceTypeID.DeviceType.LocalTCP, false, false));
+                    WebSocket.Send(global::POSMessages.POSMessageInvoicePaymentStatus.ToXML("error", m.Text));
                     return;
                 }
 

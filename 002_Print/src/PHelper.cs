@@ -10,7 +10,14 @@ namespace Print
         public static Color getColor(string color)
         {
             if (string.IsNullOrEmpty(color)) return Color.Black;
-            return ColorTranslator.FromHtml(color);
+            try
+            {
+                return ColorTranslator.FromHtml(color);
+            }
+            catch (System.Exception)
+            {
+                return Color.Black;
+            }
         }
     }
 }

@@ -46,11 +46,12 @@ namespace Print
         {
             int offsetPosition = 0;
             Image image = null;
+            decimal imageWidth = Width;
 
             //Added if Statement, so printed content has same size as PDF - because of the 0,8 Factor in PdfExport
             if((int)Math.Floor(Invoice.Page[0].PageBounds.Width) <= this.Invoice.Page[0].MillimeterToPixelX(Width))
             {
-                Width = Width * 4 / 5;
+                imageWidth = Width * 4 / 5;
             }
 
             if (Data.IndexOf("[I|$") == 0) image = (Image)Invoice.Data.Get(Data.Replace("[I|", "").Replace("]", ""));
@@ -67,17 +68,18 @@ namespace Print
                     break;
                 case "center":
                 case "middle":
-                    offsetPosition = width / 2 - Invoice.Page[0].MillimeterToPixelX(Width) / 2; // Veränderte Position des Bildes
+                    offsetPosition = width / 2 - Invoice.Page[0].MillimeterToPixelX(imageWidth) / 2; // Veränderte Position des Bildes
                     break;
                 case "right":
-                    offsetPosition = width - this.Invoice.Page[0].MillimeterToPixelX(Width); // Veränderte Position des Bildes
+                    offsetPosition = width - this.Invoice.Page[0].MillimeterToPixelX(imageWidth); // Veränderte Position des Bildes
                     break;
             }
 
-            Debug.WriteLine("Millimetertopixel: " + Invoice.Page[0].MillimeterToPixelX(Width).ToString());
+            Debug.WriteLine("Millimetertopixel: " + Invoice.Page[0].MillimeterToPixelX(imageWidth).ToString());
             Debug.WriteLine("PageBounds.Width: " + Invoice.Page[0].PageBounds.Width.ToString());
             Debug.WriteLine("PageBounds.X: " + Invoice.Page[0].PageBounds.X.ToString());
-            dc.DrawImage(image, new Rectangle(Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + offsetPosition, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Height)));
+            dc.DrawImage(image, new Rectangle(Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + offsetPosition, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(imageWidth), Invoice.Page[0].MillimeterToPixelY(Height)));
+            if (Data.IndexOf("[I|$") != 0) image.Dispose(); // decoded here; the data's own images belong to the data
         }
 
         public void Print(XGraphics xdc, int offsetX, int offsetY, int width, int height)
@@ -106,7 +108,9 @@ namespace Print
                     break;
             }
 
-            xdc.DrawImage(XImage.FromStream(new MemoryStream(Convert.FromBase64String(XMLHelper.ToString(image, System.Drawing.Imaging.ImageFormat.Png)))), new XRect(Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + offsetPosition, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Height)));
+            using (XImage ximage = XImage.FromStream(new MemoryStream(Convert.FromBase64String(XMLHelper.ToString(image, System.Drawing.Imaging.ImageFormat.Png)))))
+                xdc.DrawImage(ximage, new XRect(Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + offsetPosition, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Height)));
+            if (Data.IndexOf("[I|$") != 0) image.Dispose(); // decoded here; the data's own images belong to the data
         }
 
         public string ToXML()
@@ -127,12 +131,10 @@ namespace Print
         {
             // Convert Base64 String to byte[]
             byte[] imageBytes = Convert.FromBase64String(base64String);
-            using (MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
-            {
-                // Convert byte[] to Image
-                Image image = Image.FromStream(ms, true);
-                return image;
-            }
+            // Convert byte[] to Image (the stream stays open as long as the image needs it)
+            MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length);
+            Image image = Image.FromStream(ms, true);
+            return image;
         }
     }
 }

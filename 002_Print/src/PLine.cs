@@ -42,7 +42,9 @@ namespace Print
 
         public void Print(Graphics dc, int offsetX, int offsetY)
         {
-            dc.DrawLine(new Pen(new SolidBrush(PHelper.getColor(this.Color)), LineWidth), Invoice.Page[0].MillimeterToPixelX(Left) + offsetX, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Top) + offsetY+ Invoice.Page[0].MillimeterToPixelY(Height));
+            using (var brush = new SolidBrush(PHelper.getColor(this.Color)))
+            using (var pen = new Pen(brush, LineWidth))
+                dc.DrawLine(pen, Invoice.Page[0].MillimeterToPixelX(Left) + offsetX, Invoice.Page[0].MillimeterToPixelY(Top) + offsetY, Invoice.Page[0].MillimeterToPixelX(Left) + offsetX + Invoice.Page[0].MillimeterToPixelX(Width), Invoice.Page[0].MillimeterToPixelY(Top) + offsetY+ Invoice.Page[0].MillimeterToPixelY(Height));
         }
 
         public void Print(XGraphics xdc, int offsetX, int offsetY)

@@ -57,7 +57,8 @@ namespace Print
 
             if(PageType == PageTypeSelection.Bon)
             {
-                dc.DrawString("--", new Font("Arial", 1, FontStyle.Regular, GraphicsUnit.Pixel), new SolidBrush(Color.Black), new Point(1,this.MillimeterToPixelY(invoice.positionY) + 30));
+                using (var font = new Font("Arial", 1, FontStyle.Regular, GraphicsUnit.Pixel))
+                    dc.DrawString("--", font, Brushes.Black, new Point(1,this.MillimeterToPixelY(invoice.positionY) + 30));
             }
         }
 

@@ -66,7 +66,7 @@ namespace Print
                line = line.Substring(space.Length).Trim();
             } while (line.Length > 0);
          }
-         return string.Join(Environment.NewLine + prefix, strings.ToArray());
+         return string.Join("\n" + prefix, strings.ToArray());
       }
 
       private static string getLine(string str, int maxLength)
@@ -91,25 +91,26 @@ namespace Print
          if (l > -1 && p > l)
          {
             var q = Text.Substring(l, p + 1 - l).ToUpper();
-            if (q.IndexOf("B") != -1)
+            var flags = System.Text.RegularExpressions.Regex.Replace(q, "S:[0-9]*|C:.{0,7}", ""); // B, I and U outside of size and colour
+            if (flags.IndexOf("B") != -1)
             {
                Font.Bold = true;
             }
                
-            if (q.IndexOf("I") != -1)
+            if (flags.IndexOf("I") != -1)
             {
                Font.Italic = true;
             }
                
-            if (q.IndexOf("U") != -1)
+            if (flags.IndexOf("U") != -1)
             {
                Font.Underline = true;
             }
             if (q.IndexOf("S:") != -1)
             {
                decimal d = Font.Size;
-               decimal.TryParse(q.Substring(q.IndexOf("S:") + 2, 2), out d);
-               Font.Size = d;
+               if (decimal.TryParse(new string(q.Substring(q.IndexOf("S:") + 2).TakeWhile(char.IsDigit).ToArray()), out d))
+                  Font.Size = d;
             }
             if (q.IndexOf("C:") != -1)
             {
@@ -148,14 +149,14 @@ namespace Print
          int p = Text.IndexOf("]", l >= 0 ? l : 0);
          if (l > -1 && p > l)
          {
-            var q = Text.Substring(l, p + 1 - l).ToUpper();
+            var q = Text.Substring(l, p + 1 - l);
             Text = Text.Replace(q, "");
          }
          l = Text.ToUpper().IndexOf("[W|");
          p = Text.IndexOf("]", l >= 0 ? l : 0);
          if (l > -1 && p > l)
          {
-            var q = Text.Substring(l, p + 1 - l).ToUpper();
+            var q = Text.Substring(l, p + 1 - l);
             Text = Text.Replace(q, "");
          }
          return Text;
@@ -180,6 +181,7 @@ namespace Print
                if (i1 != -1)
                {
                   i2 = Text.IndexOf("]", i1);
+               if (i2 == -1) break;
                   xlist.Add(Text.Substring(i1, i2 + 1 - i1));
                   i1 = i2;
                }
@@ -238,8 +240,10 @@ namespace Print
             text = text.Replace("<br/>", "\n");
             text = text.Replace("</br>", "\n");
             text = text.Replace("<br>", "\n");
-            dc.DrawString(text, font.SystemFont, new System.Drawing.SolidBrush(font.SystemColor), new RectangleF(left, top, width, height), sf);
+            using (var brush = new System.Drawing.SolidBrush(font.SystemColor))
+               dc.DrawString(text, font.SystemFont, brush, new RectangleF(left, top, width, height), sf);
          }
+         sf.Dispose();
       }
 
 

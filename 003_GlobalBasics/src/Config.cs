@@ -179,6 +179,7 @@ namespace GlobalBasics
             } catch (Exception e)
             {
                 System.Diagnostics.Debug.WriteLine(e);
+                throw;
             }
         }
 
@@ -357,7 +358,7 @@ namespace GlobalBasics
         {
             if (xPathNav == null) return;
 
-            this.url = XMLHelper.getAsString(xPathNav, "url", null);
+            this.url = XMLHelper.getAsString(xPathNav, "url", this.url);
         }
     }
 
@@ -395,7 +396,7 @@ namespace GlobalBasics
             if (xPathNav == null) return;
 
             this.host = XMLHelper.getAsString(xPathNav, "host", null);
-            this.port = xPathNav.SelectSingleNode("port").ValueAsInt;
+            this.port = XMLHelper.getAsInt(xPathNav, "port", this.port).Value;
             this.username = XMLHelper.getAsString(xPathNav, "username", null);
             this.password = XMLHelper.getAsString(xPathNav, "password", null);
             this.fromMail = XMLHelper.getAsString(xPathNav, "from", null);
@@ -426,7 +427,7 @@ namespace GlobalBasics
         {
             if (xPathNav == null) return;
 
-            this.url = XMLHelper.getAsString(xPathNav, "url", null);
+            this.url = XMLHelper.getAsString(xPathNav, "url", this.url);
             this.username = XMLHelper.getAsString(xPathNav, "username", null);
             this.password = XMLHelper.getAsString(xPathNav, "password", null);
         }

@@ -100,14 +100,15 @@ namespace GlobalBasics
                     Items.Add(new Device(rdr));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Items = new List<Device>();
+                throw;
             }
             finally
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return Items;
@@ -138,14 +139,15 @@ namespace GlobalBasics
                     Item = new Device(rdr);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Item = null;
+                throw;
             }
             finally
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return Item;
@@ -175,14 +177,15 @@ namespace GlobalBasics
                     Item = new Device(rdr);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Item = null;
+                throw;
             }
             finally
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return Item;

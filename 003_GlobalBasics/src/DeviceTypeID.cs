@@ -46,6 +46,9 @@ namespace GlobalBasics
                 case "SERVER":
                     result = DeviceType.OTASServer;
                     break;
+                case "LOCALDEVICE":
+                    result = DeviceType.LocalTCP;
+                    break;
             }
 
             return result;

@@ -179,7 +179,7 @@ namespace GlobalFunctions
 			{
 				ParameterString ps = (ParameterString)o;
 				//sort is case-sensitive, so don't use ToLower
-				return ps.fullString.CompareTo(this.fullString);
+				return this.fullString.CompareTo(ps.fullString);
 			}
 			else
 				throw new Exception("Object is not ParameterString");

@@ -116,6 +116,7 @@ namespace HID
             }
             catch( Exception localex ) {
                 logger.Trace("ERROR: " + localex.Message);
+                if (socket != null) socket.Close();
                 state = STATE.DISCONNECTED;
                 return -1;
                 }
@@ -126,7 +127,11 @@ namespace HID
             state = STATE.CONNECTED;
 
             // PING
-            Ping();
+            if (Ping() != 0)
+            {
+                Shutdown();
+                return -1;
+            }
 
             // Communicate to all assigned ds
             for (int i = 0; i < devicestublist.Count; i++)

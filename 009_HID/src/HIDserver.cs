@@ -99,15 +99,17 @@ namespace HID{
 				System.Threading.Thread.Sleep(_timeout_singlestep_ms);
 				_timeout_ms -= _timeout_singlestep_ms;
 			}
-			if(_timeout_ms<0) {
+			if(_timeout_ms<=0 && this.state==STATE.tsSTARTING) {
 				logger.Trace("Thread did not start correct (TIMEOUT)...bailing out");
 				thread.Abort();
+				ClientListener.Stop();
 				state=STATE.DOWN;
 				return(-2);
 			}
 			if(this.state==HID.HIDserver.STATE.UP) return(0); //end-ok
 
 			if(thread.IsAlive) { thread.Abort(); } // maybe aborted from startup -> make sure to clean this up
+			ClientListener.Stop();
 			this.state=HID.HIDserver.STATE.DOWN;
 			return(-3); //end-fail
 		}
@@ -140,9 +142,10 @@ namespace HID{
 				//server exit done -> now stop all client threads and connections
 				while( ClientConnList.Count>0 ) { // "while", because might be a list thing
 					HIDserver.mux.WaitOne();
+					if(ClientConnList.Count==0) { HIDserver.mux.ReleaseMutex(); break; } // the client thread was faster
 					HIDserver.ClientConn clientconn = ClientConnList[0];
 					logger.Trace("SERVER "+clientconn.guid.ToString()+": socket disconnecting");
-					clientconn.socket.Disconnect(false);
+					try { clientconn.socket.Disconnect(false); } catch { } // if the client thread closed it already
 					logger.Trace("SERVER "+clientconn.guid.ToString()+": socket close");
 					clientconn.socket.Close();
 					HIDserver.mux.ReleaseMutex();
@@ -353,6 +356,7 @@ namespace HID{
 			bool FLAGerrorsofar = false; // transporter of fail
 			for(i=0; i<n.ChildNodes.Count; i++){
 				XmlNode n2 = n.ChildNodes[i];
+				if(n2.NodeType!=XmlNodeType.Element) continue; // text and comments are no device requests
 				string REQUESTNAME = n2.Name.ToUpper();
 				string ID = "";
 				XmlAttribute xa;
@@ -390,6 +394,7 @@ namespace HID{
 			//check if all devices are free to occupy
 			FLAGerrorsofar=false;
 			responsebuf="";
+			lock(this.DeviceProcessorInstanceList) {
 			for(j=0; j<deviceprocessorlist.Count; j++){
 				if(deviceprocessorlist[j].IsLocked()) {
 					FLAGerrorsofar=true;
@@ -406,10 +411,12 @@ namespace HID{
 			for(j=0; j<deviceprocessorlist.Count; j++)	{
 				deviceprocessorlist[j].Lock(ref conn);
 			}
+			}
 
 			int returncode = 0;
 			for(i=0; i<n.ChildNodes.Count; i++){
 				XmlNode n2 = n.ChildNodes[i];
+				if(n2.NodeType!=XmlNodeType.Element) continue; // text and comments are no device requests
 				string REQUESTNAME="";
 				string ID="";
 				REQUESTNAME = n2.Name.ToUpper();
@@ -456,6 +463,7 @@ namespace HID{
 			returncode = 0;
 			for(i=0; i<n.ChildNodes.Count; i++){
 				XmlNode n2 = n.ChildNodes[i];
+				if(n2.NodeType!=XmlNodeType.Element) continue; // text and comments are no device requests
 				string REQUESTNAME="";
 				string ID="";
 				REQUESTNAME = n2.Name.ToUpper();		

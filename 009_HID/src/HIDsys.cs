@@ -66,7 +66,7 @@ namespace HID
                 msgbuf[8] = (byte)msgbufsize_hex[5];
                 msgbuf[9] = 0x5F;
 
-                string seqnum_hex = String.Format("{0,4:X4}", seqnum);
+                string seqnum_hex = String.Format("{0,4:X4}", seqnum & 0xFFFF);
                 msgbuf[10] = (byte)seqnum_hex[0];
                 msgbuf[11] = (byte)seqnum_hex[1];
                 msgbuf[12] = (byte)seqnum_hex[2];
@@ -212,6 +212,7 @@ namespace HID
         public static int TCPRecv(Socket socket, byte[] buffer, int offset, int size, int timeout)
         {
             socket.ReceiveTimeout = timeout;
+            if (size == 0) return 0; // an empty text: Receive would wait for the next message
             int startTime = System.Environment.TickCount;
 
             int read = 0;
@@ -223,10 +224,11 @@ namespace HID
 
                 try
                 {
-                    read += socket.Receive(buffer, offset + read,
+                    int received = socket.Receive(buffer, offset + read,
                         size - read, SocketFlags.None);
 
-                    if ((read == 0) && (timeout == 0)) return -3;
+                    if (received == 0) return -3; // peer closed the connection
+                    read += received;
                 }
                 catch (SocketException e)
                 {

@@ -58,7 +58,8 @@ namespace POSConnection.POSMessages
             msg += "<nextdocumentno>" + XMLHelper.ToString(this.NextDocumentNo) + "</nextdocumentno>";
             msg += "<format>" + XMLHelper.ToString(this.Format) + "</format>";
             msg += "<quickpayment>" + XMLHelper.ToString(this.QuickPayment) + "</quickpayment>";
-            msg += this.Invoice.ToXML(false);
+            msg += "<enabletip>" + XMLHelper.ToString(this.EnableTip) + "</enabletip>";
+            if (this.Invoice != null) msg += this.Invoice.ToXML(false);
             msg += "</data>";
             
             msg+="</message>";

@@ -145,8 +145,8 @@ namespace POSConnection.POSMessages
             string msg = string.Empty;
             // buttons
             msg += "<buttons>";
+            msg += serializebutton(System.Drawing.Color.White, System.Drawing.Color.Green, "ABORT", "ABBRECHEN");
             msg += serializebutton(System.Drawing.Color.White, System.Drawing.Color.Green, "RETRY", "WIEDERHOLEN");
-            msg += serializebutton(System.Drawing.Color.White, System.Drawing.Color.Green, "CANCEL", "ABBRECHEN");
             msg += serializebutton(System.Drawing.Color.White, System.Drawing.Color.Green, "IGNORE", "IGNORIEREN");
             msg += "</buttons>";
 

@@ -163,6 +163,7 @@ namespace POSConnection.Payment
                         }
 
                     }
+                    if (!IPAddress.IsLoopback(localIpAddress)) break;
                 }
             }
 
@@ -389,7 +390,8 @@ namespace POSConnection.Payment
         {
             get
             {
-                return GetInt32Value("SEQNO", GenerateNewSeqNo);
+                if (!SeqNoPassed) SeqNo = GenerateNewSeqNo;
+                return GetInt32Value("SEQNO", 0);
             }
             set
             {
@@ -404,7 +406,7 @@ namespace POSConnection.Payment
         {
             get
             {
-                return SeqNo != 0;
+                return GetInt32Value("SEQNO", 0) != 0;
             }
         }
 

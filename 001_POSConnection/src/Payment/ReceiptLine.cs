@@ -37,7 +37,9 @@ namespace POSConnection.Payment
             using (XmlWriter xmlWriter = XmlTextWriter.Create(stringBuilder, xmlSettings))
             {
                 xmlWriter.WriteStartElement("receiptLine");
-                    xmlWriter.WriteElementString("Content", "<![CDATA[" + Content + "]]>");
+                    xmlWriter.WriteStartElement("Content");
+                    xmlWriter.WriteCData(Content);
+                    xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
             }
             return stringBuilder.ToString();

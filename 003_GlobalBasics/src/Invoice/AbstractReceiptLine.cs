@@ -25,7 +25,7 @@ namespace GlobalBasics.Invoice
 
             if (xPathNavigator.MoveToFirstChild())
             {
-                ReadData(xPathNavigator);
+                ReadHeader(xPathNavigator);
             }
         }
 
@@ -48,6 +48,7 @@ namespace GlobalBasics.Invoice
         protected virtual void WriteHeader(XmlWriter xmlWriter)
         {
             xmlWriter.WriteAttributeString("linetype", lineType);
+            xmlWriter.WriteElementString("formatname", LineName);
         }
 
         protected virtual void ReadHeader(XPathNavigator xPathNavigator)

@@ -17,7 +17,7 @@ namespace GlobalBasics.Invoice
 
             if (xPathNavigator.MoveToFirstChild())
             {
-                XPathNodeIterator iterator = xPathNavigator.Select("ContentCollection/string");
+                XPathNodeIterator iterator = xPathNavigator.Select("ContentCollection/string | self::ContentCollection/string");
 
                 while (iterator.MoveNext())
                 {

@@ -22,11 +22,10 @@ namespace GlobalBasics.Invoice
         {
             get
             {
+                if (string.IsNullOrEmpty(this.Base64EncodedImage)) return null;
                 byte[] data = Convert.FromBase64String(this.Base64EncodedImage);
-                using (MemoryStream ms = new MemoryStream(data))
-                {
-                    return Image.FromStream(ms);
-                }
+                // the stream stays open as long as the image needs it
+                return Image.FromStream(new MemoryStream(data));
             }
 
             set
@@ -53,6 +52,7 @@ namespace GlobalBasics.Invoice
         protected override void ReadData(XPathNavigator xPathNavigator)
         {
             Base64EncodedImage = XMLHelper.getAsString(xPathNavigator, "imageAsBase64", null);
+            Alignment = (Alignment)(XMLHelper.getAsInt(xPathNavigator, "alignment", null) ?? 0);
         }
         public ImageReceiptLine() : base()
         {

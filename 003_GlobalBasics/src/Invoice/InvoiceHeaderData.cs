@@ -68,6 +68,7 @@ namespace GlobalBasics.Invoice
             res += "    <right>" + XMLHelper.ToString(this.Right) + "</right>" + Environment.NewLine;
             res += "    <imageurl>" + XMLHelper.ToString(this.ImageUrl) + "</imageurl>" + Environment.NewLine;
             res += "    <image>" + XMLHelper.ToString((object)img) + "</image>" + Environment.NewLine;
+            if (img != null) img.Dispose();
             res += "</invoicedata>" + Environment.NewLine;
             return res;
         }

@@ -128,7 +128,7 @@ namespace GlobalBasics.Invoice
         /// </summary>
         private void calculateAmount()
         {
-            amount = (salesPrice * quantity) - discount;
+            amount = (salesPrice * quantity) - (discount ?? 0);
         }
 
         public String ToXML()

@@ -22,12 +22,15 @@ namespace GlobalBasics.Invoice
                 strm = rsp.GetResponseStream();
                 sr = new StreamReader(strm);
                 string line = sr.ReadToEnd();
-                rsp.Close();
             }
             catch (Exception ex)
             {
                 Message = ex.Message;
                 return false;
+            }
+            finally
+            {
+                if (rsp != null) rsp.Close();
             }
             Message = "";
             return true;
@@ -59,6 +62,11 @@ namespace GlobalBasics.Invoice
             {
                 Message = ex.Message;
                 return false;
+            }
+            finally
+            {
+                if (message != null) message.Dispose();
+                if (client != null) client.Dispose();
             }
             Message = "";
             return true;

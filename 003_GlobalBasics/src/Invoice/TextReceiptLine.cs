@@ -60,6 +60,7 @@ namespace GlobalBasics.Invoice
             this.Format = XMLHelper.getAsString(xPathNavigator, "format", null);
             this.Size = XMLHelper.getAsInt(xPathNavigator, "size", null) ?? 1;
             this.Bold = XMLHelper.getAsBoolean(xPathNavigator, "bold", null) ?? false;
+            this.Alignment = (Alignment)(XMLHelper.getAsInt(xPathNavigator, "alignment", null) ?? 0);
 
             var formattedvalue = XMLHelper.getAsString(xPathNavigator, "formattedvalue", null);
             if ((!string.IsNullOrEmpty(formattedvalue)) && string.IsNullOrEmpty(Format))
@@ -118,7 +119,7 @@ namespace GlobalBasics.Invoice
              */
             string bold = xPathNavigator.GetAttribute("bold", string.Empty);
 
-            if (bold.Equals(true.ToString()))
+            if (bold.Equals(true.ToString(), StringComparison.OrdinalIgnoreCase))
                 this.Bold = true;
             else
                 this.Bold = false;

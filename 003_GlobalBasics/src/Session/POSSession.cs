@@ -88,14 +88,15 @@ namespace GlobalBasics.Session
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                result = false;
+                throw;
             }
             finally
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return pos;
@@ -132,6 +133,7 @@ namespace GlobalBasics.Session
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return result;
@@ -166,6 +168,7 @@ namespace GlobalBasics.Session
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return result;
@@ -191,7 +194,7 @@ namespace GlobalBasics.Session
 
                 if (rdr.Read())
                 {
-                    this.DeviceID = Convert.ToInt32(rdr["DeviceID"]);
+                    this.DeviceID = rdr["DeviceID"] == DBNull.Value ? (int?)null : Convert.ToInt32(rdr["DeviceID"]);
                     this.ShopID = Convert.ToInt32(rdr["ShopID"]);
                     this.UserID = Convert.ToInt32(rdr["UserID"]);
 
@@ -206,6 +209,7 @@ namespace GlobalBasics.Session
             {
                 if (rdr != null) rdr.Close();
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
 
             return result;
@@ -230,13 +234,14 @@ namespace GlobalBasics.Session
                 cmd.Connection.Open();
                 cmd.ExecuteNonQuery();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
             finally
             {
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
         }
 
@@ -255,13 +260,14 @@ namespace GlobalBasics.Session
                 cmd.Connection.Open();
                 cmd.ExecuteNonQuery();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
             finally
             {
                 if (con != null) con.Close();
+                cmd.Dispose();
             }
         }
 

@@ -55,7 +55,8 @@ namespace GlobalBasics
                 else if (valueType == typeof (string)) return ToString(Convert.ToString(Value));
                 else if (valueType == typeof (Bitmap) || valueType == typeof (Image))
                 {
-                    return ToString((Image) Value, ((Image) Value).RawFormat);
+                    // a bitmap made in memory has no encoder of its own: it is written as PNG
+                    return ToString((Image) Value, ((Image) Value).RawFormat.Guid == ImageFormat.MemoryBmp.Guid ? ImageFormat.Png : ((Image) Value).RawFormat);
                 }
                 else return Convert.ToString(Value);
             }
@@ -125,7 +126,7 @@ namespace GlobalBasics
 
             if (Value == null && DefaultValue == null) return "";
 
-            return correctValue.ToString("yyyy-MM-ddTHH:mm:ss");
+            return correctValue.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -159,7 +160,7 @@ namespace GlobalBasics
         public static string ToString(string Value)
         {
             if (string.IsNullOrEmpty(Value)) return "<![CDATA[" + string.Empty + "]]>";
-            else return "<![CDATA[" + Value + "]]>";
+            else return "<![CDATA[" + Value.Replace("]]>", "]]]]><![CDATA[>") + "]]>";
         }
 
         #endregion
@@ -259,7 +260,7 @@ namespace GlobalBasics
             }
             catch
             {
-                result = null;
+                result = defaultValue;
             }
 
             return result;
@@ -291,11 +292,10 @@ namespace GlobalBasics
                 // First of all, we are going to convert the string to some bytes.
                 var strMessageByte = Convert.FromBase64String(xPathNav.SelectSingleNode(path).Value);
 
-                using (var ms = new MemoryStream(strMessageByte, 0, strMessageByte.Length))
-                {
-                    Image image = Image.FromStream(ms, true);
-                    return image;
-                }
+                // the stream stays open as long as the image needs it
+                var ms = new MemoryStream(strMessageByte, 0, strMessageByte.Length);
+                Image image = Image.FromStream(ms, true);
+                return image;
             }
             return defaultValue;
         }

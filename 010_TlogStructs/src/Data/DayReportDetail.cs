@@ -39,7 +39,8 @@ namespace TlogStructs.Data
                 prec.Key = Key;
                 if (prec.Load()) return prec;
             }
-            return prec;
+            // no stored detail for the key
+            return null;
         }
 
         public static List<DayReportDetail> LoadList(int? stationNo, byte? posNo, int? tlogNo, string key)

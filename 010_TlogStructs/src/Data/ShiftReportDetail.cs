@@ -47,7 +47,8 @@ namespace TlogStructs.Data
                 prec.Key = Key;
                 if (prec.Load()) return prec;
             }
-            return prec;
+            // no stored detail for the key
+            return null;
         }
 
         public override void FromRecord(TlogDataRecord dataRecord)
