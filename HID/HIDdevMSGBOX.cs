@@ -49,7 +49,7 @@ namespace HID
                 //  send & receive
                 string resultMsg = "";
                 int rSR = hidClient.SendReceive(reqMSG, ref resultMsg, timeout_ms);
-                if (rSR != 0) return (REQUESTRESULT)((int)REQUESTRESULT.ERROR_REQUEST_NACK);
+                if (rSR != 0) return REQUESTRESULT.ERROR_REQUEST_NACK;
 
                 try
                 {

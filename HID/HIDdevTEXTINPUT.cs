@@ -73,7 +73,7 @@ namespace HID
             public HIDclient.DeviceStub.REQUESTRESULT GetText(ref string text, System.Drawing.Bitmap image, int timeout_ms, string regex, string label, TIMEOUTTYPE timeouttype)
             {
                 // check connection
-                if (this.hidClient == null) { return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_WRONGIMPLEMENTATION; }
+                if (this.hidClient == null) { return HIDclient.DeviceStub.REQUESTRESULT.ERROR_WRONGIMPLEMENTATION; }
 
                 // create request
                 string requestXml = GetText_ConstructRequestXml(text, image, timeout_ms, regex, label, timeouttype);
@@ -87,7 +87,7 @@ namespace HID
                 if (ret != 0)
                 {
                     text = "";
-                    return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_COMM;
+                    return HIDclient.DeviceStub.REQUESTRESULT.ERROR_COMM;
                 }
 
                 // extract result
@@ -104,13 +104,13 @@ namespace HID
                         string state = xmlBriefError.Value;
                         switch (state)
                         {
-                            case "DEVICESELECTION": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_DEVICESELECTION;
-                            case "LOCKING": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_LOCKING;
-                            case "PREPROCESSING": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_PREPROCESSING;
-                            case "PROCESSING": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_PROCESSING;
-                            case "UNLOCKING": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_UNLOCKING;
+                            case "DEVICESELECTION": return HIDclient.DeviceStub.REQUESTRESULT.ERROR_DEVICESELECTION;
+                            case "LOCKING": return HIDclient.DeviceStub.REQUESTRESULT.ERROR_LOCKING;
+                            case "PREPROCESSING": return HIDclient.DeviceStub.REQUESTRESULT.ERROR_PREPROCESSING;
+                            case "PROCESSING": return HIDclient.DeviceStub.REQUESTRESULT.ERROR_PROCESSING;
+                            case "UNLOCKING": return HIDclient.DeviceStub.REQUESTRESULT.ERROR_UNLOCKING;
                         }
-                        return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_RESULT;
+                        return HIDclient.DeviceStub.REQUESTRESULT.ERROR_RESULT;
                     }
 
                     xmlResult = xmldoc.SelectSingleNode("//HID/RESULT/TEXTINPUT_RESULT");
@@ -119,16 +119,16 @@ namespace HID
                     XmlAttribute xmlResultBrief = xmlResult.Attributes.GetNamedItem("result") as XmlAttribute;
                     switch (xmlResultBrief.Value)
                     {
-                        case "OK": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.OK;
-                        case "TIMEOUT": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.REQUEST_TIMEDOUT;
-                        case "CANCEL": return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.REQUEST_CANCELLED;
-                        default: return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_TEST;
+                        case "OK": return HIDclient.DeviceStub.REQUESTRESULT.OK;
+                        case "TIMEOUT": return HIDclient.DeviceStub.REQUESTRESULT.REQUEST_TIMEDOUT;
+                        case "CANCEL": return HIDclient.DeviceStub.REQUESTRESULT.REQUEST_CANCELLED;
+                        default: return HIDclient.DeviceStub.REQUESTRESULT.ERROR_TEST;
                     }
 
                 }
                 catch
                 {
-                    return (HIDclient.DeviceStub.REQUESTRESULT)HIDclient.DeviceStub.REQUESTRESULT.ERROR_CORRUPTRESULT;
+                    return HIDclient.DeviceStub.REQUESTRESULT.ERROR_CORRUPTRESULT;
                 }
             } // end of function GetText	
         } // end of class Client

@@ -67,7 +67,7 @@ namespace GlobalBasics.Invoice
             res += "    <center>" + XMLHelper.ToString(this.Center) + "</center>" + Environment.NewLine;
             res += "    <right>" + XMLHelper.ToString(this.Right) + "</right>" + Environment.NewLine;
             res += "    <imageurl>" + XMLHelper.ToString(this.ImageUrl) + "</imageurl>" + Environment.NewLine;
-            res += "    <image>" + XMLHelper.ToString((object)img) + "</image>" + Environment.NewLine;
+            res += "    <image>" + XMLHelper.ToString(img) + "</image>" + Environment.NewLine;
             if (img != null) img.Dispose();
             res += "</invoicedata>" + Environment.NewLine;
             return res;
