@@ -257,9 +257,9 @@ namespace HID
         }
         static bool IsSocketConnected(Socket s)
         {
-            bool part1 = s.Poll(1000, SelectMode.SelectRead);
-            bool part2 = (s.Available == 0);
-            if (part1 && part2) return false;
+            bool readable = s.Poll(1000, SelectMode.SelectRead);
+            bool noData = (s.Available == 0);
+            if (readable && noData) return false;
             else return true;
         }
 

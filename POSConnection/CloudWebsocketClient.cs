@@ -118,10 +118,10 @@ namespace POSConnection
 
             foreach (var cap in caps)
             {
-                var c = new CapDeviceMessage();
-                c.Caps = cap;
-                c.Id = GlobalBasics.Config.LocalDeviceId;
-                ws.Send(c.ToXML());
+                var capDeviceMessage = new CapDeviceMessage();
+                capDeviceMessage.Caps = cap;
+                capDeviceMessage.Id = GlobalBasics.Config.LocalDeviceId;
+                ws.Send(capDeviceMessage.ToXML());
             }
         }
 
@@ -145,11 +145,11 @@ namespace POSConnection
 
                     act.Run();
 
-                    var d = act.PaymentCardDoneMessage;
+                    var paymentCardDone = act.PaymentCardDoneMessage;
 
-                    if (d != null)
+                    if (paymentCardDone != null)
                     {
-                        ws.Send(d.ToXML());
+                        ws.Send(paymentCardDone.ToXML());
                     }
                 }
                 catch (Exception ex)
@@ -277,7 +277,7 @@ namespace POSConnection
             }
             catch (Exception ex)
             {
-                OTLogger.Debug(ex.Message.ToString());
+                OTLogger.Debug(ex.Message);
             }
         }
 

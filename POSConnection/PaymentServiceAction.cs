@@ -9,7 +9,7 @@ namespace POSConnection
     {
         public WebSocket WebSocket { get; set; }
 
-        protected ManualResetEvent e = new ManualResetEvent(false);
+        protected ManualResetEvent responseReceived = new ManualResetEvent(false);
 
         public Payment.PaymentResponse SendRequest(Payment.PaymentRequest paymentrequest)
         {
@@ -38,16 +38,16 @@ namespace POSConnection
                     if (!response.IsAsynchronous)
                     {
                         finalResponse = response;
-                        e.Set();
+                        responseReceived.Set();
                     }
                 };
 
-                e = new ManualResetEvent(false);
+                responseReceived = new ManualResetEvent(false);
                 var tcpclient = new TcpPaymentClient(string.Format("{0}:{1}", "127.0.0.1", 5100));
                 var s = new ExecutionDelegate(tcpclient.Execute);
 
                 s.BeginInvoke(paymentrequest, cb, Status, ExecutionCompleted, s);
-                e.WaitOne();
+                responseReceived.WaitOne();
                 return finalResponse;
             }
             catch (System.Exception ex)
@@ -69,7 +69,7 @@ namespace POSConnection
             {
                 // Zahlungsserver nicht erreichbar oder Verbindung abgebrochen: ohne Antwort weiter (SendRequest gibt null)
                 HelperBasics.Logger.OTLogger.Debug("Payment server: " + ex.Message);
-                e.Set();
+                responseReceived.Set();
             }
         }
 

@@ -7,7 +7,7 @@ namespace POSConnection
 {
     public class RedirectorCardDayendAction : PaymentServiceAction
     {
-        private POSMessageAccountingCardStart ps;
+        private POSMessageAccountingCardStart request;
         
         private POSMessageAccountingCardDone posMessageDone;
 
@@ -16,10 +16,10 @@ namespace POSConnection
         private List<string> printLines;
         private bool done;
 
-        public RedirectorCardDayendAction(POSMessageAccountingCardStart ps)
+        public RedirectorCardDayendAction(POSMessageAccountingCardStart request)
         {
-            this.ps = ps;
-            this.WebSocket = ps.Websocket;
+            this.request = request;
+            this.WebSocket = request.Websocket;
         }
 
         public List<string> PrintLines => printLines;
@@ -40,8 +40,8 @@ namespace POSConnection
                 posMessageDone = new POSMessageAccountingCardDone();
                 posMessageDone.Done = response.Succeeded;
                 posMessageDone.PrintLines = response.LinesRaw;
-                posMessageDone.DeviceID = ps.DeviceID;
-                posMessageDone.ID = ps.ID;
+                posMessageDone.DeviceID = request.DeviceID;
+                posMessageDone.ID = request.ID;
             }
             catch (Exception ex)
             {
@@ -53,8 +53,8 @@ namespace POSConnection
                 posMessageDone = new POSMessageAccountingCardDone();
                 posMessageDone.Done = false;
                 posMessageDone.PrintLines = new List<string>();
-                posMessageDone.DeviceID = ps.DeviceID;
-                posMessageDone.ID = ps.ID;
+                posMessageDone.DeviceID = request.DeviceID;
+                posMessageDone.ID = request.ID;
             }
         }
 

@@ -24,12 +24,12 @@ namespace POSConnection
 
         private InvoicePayment invoicePayment;
 
-        public RedirectorPaymentServiceAction(POSMessagePaymentCardStart ps)
+        public RedirectorPaymentServiceAction(POSMessagePaymentCardStart request)
         {
-            request = ps;
-            WebSocket = ps.Websocket;
+            this.request = request;
+            WebSocket = request.Websocket;
             invoice = request.Invoice;
-            Format = ps.Format;
+            Format = request.Format;
         }
 
         public InvoicePayment InvoicePayment => invoicePayment;

@@ -61,9 +61,9 @@ namespace Print
             string line = split.Trim();
             do
             {
-               string space = getLine(line, maxLength - prefix.Length);
-               strings.Add(space);
-               line = line.Substring(space.Length).Trim();
+               string part = getLine(line, maxLength - prefix.Length);
+               strings.Add(part);
+               line = line.Substring(part.Length).Trim();
             } while (line.Length > 0);
          }
          return string.Join("\n" + prefix, strings.ToArray());
@@ -86,12 +86,12 @@ namespace Print
       /// </summary>
       public static PFont InlineTextFormat(string Text, PFont Font)
       {
-         int l = Text.ToUpper().IndexOf("[F|");
-         int p = Text.IndexOf("]", l >= 0 ? l : 0);
-         if (l > -1 && p > l)
+         int start = Text.ToUpper().IndexOf("[F|");
+         int end = Text.IndexOf("]", start >= 0 ? start : 0);
+         if (start > -1 && end > start)
          {
-            var q = Text.Substring(l, p + 1 - l).ToUpper();
-            var flags = System.Text.RegularExpressions.Regex.Replace(q, "S:[0-9]*|C:.{0,7}", ""); // B, I and U outside of size and colour
+            var format = Text.Substring(start, end + 1 - start).ToUpper();
+            var flags = System.Text.RegularExpressions.Regex.Replace(format, "S:[0-9]*|C:.{0,7}", ""); // B, I and U outside of size and colour
             if (flags.IndexOf("B") != -1)
             {
                Font.Bold = true;
@@ -106,15 +106,15 @@ namespace Print
             {
                Font.Underline = true;
             }
-            if (q.IndexOf("S:") != -1)
+            if (format.IndexOf("S:") != -1)
             {
-               decimal d = Font.Size;
-               if (decimal.TryParse(new string(q.Substring(q.IndexOf("S:") + 2).TakeWhile(char.IsDigit).ToArray()), out d))
-                  Font.Size = d;
+               decimal size = Font.Size;
+               if (decimal.TryParse(new string(format.Substring(format.IndexOf("S:") + 2).TakeWhile(char.IsDigit).ToArray()), out size))
+                  Font.Size = size;
             }
-            if (q.IndexOf("C:") != -1)
+            if (format.IndexOf("C:") != -1)
             {
-               Font.Color = q.Substring(q.IndexOf("C:") + 2, 7);
+               Font.Color = format.Substring(format.IndexOf("C:") + 2, 7);
             }
             return Font;
          }
@@ -126,16 +126,16 @@ namespace Print
       /// </summary>
       public static decimal? InlineWidthFormat(string Text, decimal? Width)
       {
-         int l = Text.ToUpper().IndexOf("[W|");
-         int p = Text.IndexOf("]", l >= 0 ? l : 0);
-         if (l > -1 && p > l)
+         int start = Text.ToUpper().IndexOf("[W|");
+         int end = Text.IndexOf("]", start >= 0 ? start : 0);
+         if (start > -1 && end > start)
          {
-            var q = Text.Substring(l, p + 1 - l).ToUpper();
-            var r = q.Replace("[W|", "").Replace("]", "");
+            var format = Text.Substring(start, end + 1 - start).ToUpper();
+            var widthText = format.Replace("[W|", "").Replace("]", "");
             decimal w;
-            if (decimal.TryParse(r, out w))
+            if (decimal.TryParse(widthText, out w))
                Width = w;
-            Text = Text.Replace(q, "");
+            Text = Text.Replace(format, "");
          }
          return Width;
       }
@@ -145,19 +145,19 @@ namespace Print
       /// </summary>
       public static string RemoveInlineFormat(string Text)
       {
-         int l = Text.ToUpper().IndexOf("[F|");
-         int p = Text.IndexOf("]", l >= 0 ? l : 0);
-         if (l > -1 && p > l)
+         int start = Text.ToUpper().IndexOf("[F|");
+         int end = Text.IndexOf("]", start >= 0 ? start : 0);
+         if (start > -1 && end > start)
          {
-            var q = Text.Substring(l, p + 1 - l);
-            Text = Text.Replace(q, "");
+            var format = Text.Substring(start, end + 1 - start);
+            Text = Text.Replace(format, "");
          }
-         l = Text.ToUpper().IndexOf("[W|");
-         p = Text.IndexOf("]", l >= 0 ? l : 0);
-         if (l > -1 && p > l)
+         start = Text.ToUpper().IndexOf("[W|");
+         end = Text.IndexOf("]", start >= 0 ? start : 0);
+         if (start > -1 && end > start)
          {
-            var q = Text.Substring(l, p + 1 - l);
-            Text = Text.Replace(q, "");
+            var format = Text.Substring(start, end + 1 - start);
+            Text = Text.Replace(format, "");
          }
          return Text;
       }
@@ -168,39 +168,39 @@ namespace Print
       /// </summary>
       public static List<string> getVariableList(string Text)
       {
-         var xlist = new List<string>();
-         int i1 = 0;
-         int i2 = 0;
+         var variables = new List<string>();
+         int start = 0;
+         int end = 0;
          for (int i = 0; i < formatOptions.Length; i++)
          {
-            i1 = 0;
-            i2 = 0;
-            while (i1 != -1)
+            start = 0;
+            end = 0;
+            while (start != -1)
             {
-               i1 = Text.IndexOf(formatOptions[i], i1);
-               if (i1 != -1)
+               start = Text.IndexOf(formatOptions[i], start);
+               if (start != -1)
                {
-                  i2 = Text.IndexOf("]", i1);
-               if (i2 == -1) break;
-                  xlist.Add(Text.Substring(i1, i2 + 1 - i1));
-                  i1 = i2;
+                  end = Text.IndexOf("]", start);
+               if (end == -1) break;
+                  variables.Add(Text.Substring(start, end + 1 - start));
+                  start = end;
                }
             }
          }
-         return xlist;
+         return variables;
       }
 
       public static string ToText( string text, int? line, List<string> variableList, PageData pageData, bool setPrinted = false)
       {
          for (int i = 0; i < variableList.Count; i++)
          {
-            var v = GetVariableName(variableList[i]);
-            var f = GetFormat(variableList[i]);
-            var t = !line.HasValue ? pageData.GetAsString(v, f) : pageData.GetAsString(v, line.Value, f);
-            text = text.Replace(variableList[i], t);
+            var variable = GetVariableName(variableList[i]);
+            var format = GetFormat(variableList[i]);
+            var value = !line.HasValue ? pageData.GetAsString(variable, format) : pageData.GetAsString(variable, line.Value, format);
+            text = text.Replace(variableList[i], value);
             if (setPrinted)
             {
-               pageData.IsPrinted(v, line);
+               pageData.IsPrinted(variable, line);
             }
          }
          return text;

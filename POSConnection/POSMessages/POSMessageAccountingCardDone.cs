@@ -57,9 +57,9 @@ namespace POSConnection.POSMessages
             s += "    <format>" + XMLHelper.ToString(this.Format) + "</format>";
             s += "    <done>" + XMLHelper.ToString(this.Done) + "</done>";
             s += "<printlines>";
-            foreach (var payClick in this.PrintLines)
+            foreach (var printLine in this.PrintLines)
             {
-                s += "<printline>" + XMLHelper.ToString(payClick) + "</printline>";
+                s += "<printline>" + XMLHelper.ToString(printLine) + "</printline>";
             }
             s += "</printlines>";
             s += "</data>";

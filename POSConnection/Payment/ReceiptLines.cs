@@ -18,8 +18,7 @@ namespace POSConnection.Payment
                 xmlWriter.WriteEndElement();
             }
 
-            var test = stringBuilder.ToString();
-            return test;
+            return stringBuilder.ToString();
         }
 
         public void Read(string xml)
@@ -33,9 +32,9 @@ namespace POSConnection.Payment
                 XPathNodeIterator nodes = nav.Select("receiptLine");
                 while (nodes.MoveNext())
                 {
-                    var index = new ReceiptLine();
-                    index.Read(nodes.Current.OuterXml);
-                    Add(index);
+                    var receiptLine = new ReceiptLine();
+                    receiptLine.Read(nodes.Current.OuterXml);
+                    Add(receiptLine);
                 }
             }
         }
